@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Windows;
-using System.Windows.Media;
 using AlteDex.Models;
 
 namespace AlteDex.Services

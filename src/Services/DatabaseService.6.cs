@@ -143,7 +143,7 @@ namespace AlteDex.Services
         {
             if (table == null || table.Id <= 0) return;
 
-            if (table.Status == TableStatus.Bo_sh || table.CartItems == null || table.CartItems.Count == 0)
+            if (table.Status == TableStatus.Free || table.CartItems == null || table.CartItems.Count == 0)
             {
                 ClearActiveTableOrder(table.Id);
                 return;

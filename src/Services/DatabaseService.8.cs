@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using Microsoft.Win32;
 using AlteDex.Models;
-using AlteDex.ViewModels;
 using Newtonsoft.Json;
 using System.Data.SQLite;
 

@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;           // NuGet: System.Data.SQLite.Core
 using AlteDex.Models;
-using AlteDex.Helpers;
-using AlteDex.Resources;
 
 namespace AlteDex.Services
 {

@@ -154,7 +154,7 @@ namespace AlteDex.Views.Modals
             }
 
             // Bo'sh stol topish (birinchi bo'sh stol)
-            RestaurantTable emptyTable = _allTables?.FirstOrDefault(t => t.Status == TableStatus.Empty && t.Id != _selectedTable.Id);
+            RestaurantTable emptyTable = _allTables?.FirstOrDefault(t => t.Status == TableStatus.Free && t.Id != _selectedTable.Id);
             if (emptyTable == null)
             {
                 ShowInAppAlert("Bo'sh Stol Yo'q", "Bo'lingan taomlarni ko'chirish uchun bo'sh stol topilmadi.", "🛑", "#FEE2E2", "Tushundim");
