@@ -182,8 +182,8 @@ namespace AlteDex.Services
                         if (item == null || item.Quantity <= 0) continue;
 
                         using (var itmCmd = new SQLiteCommand(@"
-                            INSERT INTO ActiveOrderItems (TableId, ProductId, ProductName, Price, Quantity, Notes, IsSentToKitchen, ModifierExtraPrice, GuestNumber)
-                            VALUES (@tid, @pid, @pname, @pr, @qty, @notes, @isk, @mep, @gn);", conn, tran))
+                            INSERT INTO ActiveOrderItems (TableId, ProductId, ProductName, Price, Quantity, Notes, IsSentToKitchen, ModifierExtraPrice, GuestNumber, WeightKg)
+                            VALUES (@tid, @pid, @pname, @pr, @qty, @notes, @isk, @mep, @gn, @wkg);", conn, tran))
                         {
                             itmCmd.Parameters.AddWithValue("@tid", table.Id);
                             itmCmd.Parameters.AddWithValue("@pid", item.Product != null ? item.Product.Id : 0);
@@ -194,6 +194,7 @@ namespace AlteDex.Services
                             itmCmd.Parameters.AddWithValue("@isk", item.IsSentToKitchen ? 1 : 0);
                             itmCmd.Parameters.AddWithValue("@mep", item.ModifierExtraPrice);
                             itmCmd.Parameters.AddWithValue("@gn", item.GuestNumber > 0 ? item.GuestNumber : 1);
+                            itmCmd.Parameters.AddWithValue("@wkg", item.WeightKg);
                             itmCmd.ExecuteNonQuery();
                         }
                     }
@@ -289,6 +290,9 @@ namespace AlteDex.Services
                             int gNum = 1;
                             try { if (reader["GuestNumber"] != DBNull.Value) gNum = Convert.ToInt32(reader["GuestNumber"]); } catch { }
 
+                            decimal wKg = 0;
+                            try { if (reader["WeightKg"] != DBNull.Value) wKg = Convert.ToDecimal(reader["WeightKg"]); } catch { }
+
                             var oi = new OrderItem
                             {
                                 Product = productObj,
@@ -296,7 +300,8 @@ namespace AlteDex.Services
                                 Notes = notes,
                                 IsSentToKitchen = isSent,
                                 ModifierExtraPrice = mEp,
-                                GuestNumber = gNum
+                                GuestNumber = gNum,
+                                WeightKg = wKg
                             };
                             t.CartItems.Add(oi);
                         }

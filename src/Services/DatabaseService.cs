@@ -151,6 +151,8 @@ namespace AlteDex.Services
             try { Exec("ALTER TABLE ActiveOrderItems ADD COLUMN ModifierExtraPrice REAL NOT NULL DEFAULT 0;", conn); } catch { }
             // Per-guest modifier splitting in split-bill mode
             try { Exec("ALTER TABLE ActiveOrderItems ADD COLUMN GuestNumber INTEGER NOT NULL DEFAULT 1;", conn); } catch { }
+            // Weight (kg) of weight-sold items
+            try { Exec("ALTER TABLE ActiveOrderItems ADD COLUMN WeightKg REAL NOT NULL DEFAULT 0;", conn); } catch { }
             // Category of cash movements
             try { Exec("ALTER TABLE CashMovements ADD COLUMN Category TEXT NOT NULL DEFAULT '';", conn); } catch { }
             // Split payment amounts per receipt
@@ -347,7 +349,8 @@ namespace AlteDex.Services
                     Price REAL NOT NULL,
                     Quantity INTEGER NOT NULL,
                     Notes TEXT NOT NULL DEFAULT '',
-                    IsSentToKitchen INTEGER NOT NULL DEFAULT 0
+                    IsSentToKitchen INTEGER NOT NULL DEFAULT 0,
+                    WeightKg REAL NOT NULL DEFAULT 0
                 );", conn);
 
             Exec(@"CREATE TABLE IF NOT EXISTS AuditLogs (

@@ -81,6 +81,7 @@ namespace AlteDex.Services
                     Quantity = moveQty,
                     Notes = itemToMove.Notes,
                     ModifierExtraPrice = itemToMove.ModifierExtraPrice,
+                    WeightKg = itemToMove.WeightKg,
                     IsSentToKitchen = itemToMove.IsSentToKitchen,
                     GuestNumber = itemToMove.GuestNumber
                 };

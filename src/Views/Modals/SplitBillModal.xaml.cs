@@ -66,6 +66,7 @@ namespace AlteDex.Views.Modals
                     Quantity = item.Quantity,
                     Notes = item.Notes,
                     ModifierExtraPrice = item.ModifierExtraPrice,
+                    WeightKg = item.WeightKg,
                     IsSentToKitchen = item.IsSentToKitchen,
                     GuestNumber = item.GuestNumber
                 });
