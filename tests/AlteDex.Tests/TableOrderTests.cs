@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using AlteDex.Models;
@@ -48,6 +49,7 @@ namespace AlteDex.Tests
             Assert.False(loaded.CartItems[0].IsSentToKitchen);
 
             DatabaseService.ClearActiveTableOrder(loaded.Id);
+            DatabaseService.DeleteProduct(lamb.Id);
         }
 
         [Fact]
@@ -70,6 +72,66 @@ namespace AlteDex.Tests
             table.CartItems.Clear();
             DatabaseService.SaveActiveTableOrder(table);
             Assert.Empty(FreshTable("Stol 3").CartItems);
+        }
+
+        [Fact]
+        public void Table_SaveNumberExistsAndDeleteRefusedWhileOrderOrReservationIsOpen()
+        {
+            DatabaseService.SaveTable(new RestaurantTable { Number = "Test Stol", Zone = "Terassa", Capacity = 4 });
+            var table = DatabaseService.GetAllTables().Single(t => t.Number == "Test Stol");
+            Assert.True(DatabaseService.TableNumberExists(" test stol ", "TERASSA", 0));
+            Assert.False(DatabaseService.TableNumberExists("Test Stol", "Terassa", table.Id));
+            Assert.False(DatabaseService.TableNumberExists("Test Stol", "Asosiy Zal", 0));
+
+            table.Status = TableStatus.Occupied;
+            table.CartItems = new List<OrderItem> { new OrderItem { Product = DatabaseService.GetAllProducts().First() } };
+            DatabaseService.SaveActiveTableOrder(table);
+            Assert.False(DatabaseService.DeleteTable(table.Id));
+            DatabaseService.ClearActiveTableOrder(table.Id);
+
+            DatabaseService.SaveReservation(new TableReservation { TableId = table.Id, TableNumber = table.Number, GuestName = "Test Mehmon" });
+            Assert.False(DatabaseService.DeleteTable(table.Id));
+            DatabaseService.UpdateReservationStatus(DatabaseService.GetReservationForTable(table.Id).Id, "Cancelled");
+
+            Assert.True(DatabaseService.DeleteTable(table.Id));
+            Assert.DoesNotContain(DatabaseService.GetAllTables(), t => t.Id == table.Id);
+        }
+
+        [Fact]
+        public void DeleteZone_MovesItsTablesToTheFirstRemainingZone()
+        {
+            DatabaseService.SaveZone("Test Zona");
+            DatabaseService.SaveTable(new RestaurantTable { Number = "Test Zona Stoli", Zone = "Test Zona", Capacity = 2 });
+
+            DatabaseService.DeleteZone("Test Zona");
+
+            Assert.DoesNotContain("Test Zona", DatabaseService.GetAllZones());
+            var table = DatabaseService.GetAllTables().Single(t => t.Number == "Test Zona Stoli");
+            Assert.Equal("Asosiy Zal", table.Zone);
+            DatabaseService.DeleteTable(table.Id);
+        }
+
+        [Fact]
+        public void Reservation_SaveFindAndCompleteTakesItOutOfTheActiveList()
+        {
+            var table = DatabaseService.GetAllTables().First(t => t.Number == "VIP Buxoro");
+            var when = DateTime.Today.AddDays(1).AddHours(19);
+            DatabaseService.SaveReservation(new TableReservation
+            {
+                TableId = table.Id, TableNumber = table.Number, GuestName = "Test Bron", Phone = "+998901112233",
+                GuestCount = 6, ReservedFor = when, DepositAmount = 100000, Notes = "Tug'ilgan kun", CreatedBy = "Jasur Toshev"
+            });
+
+            var res = DatabaseService.GetReservationForTable(table.Id);
+            Assert.Equal("Test Bron", res.GuestName);
+            Assert.Equal(6, res.GuestCount);
+            Assert.Equal(when, res.ReservedFor);
+            Assert.Equal(100000m, res.DepositAmount);
+            Assert.Contains(DatabaseService.GetActiveReservations(), r => r.Id == res.Id);
+
+            DatabaseService.UpdateReservationStatus(res.Id, "Completed");
+            Assert.DoesNotContain(DatabaseService.GetActiveReservations(), r => r.Id == res.Id);
+            Assert.Null(DatabaseService.GetReservationForTable(table.Id));
         }
     }
 }

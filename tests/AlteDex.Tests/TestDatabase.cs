@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using AlteDex.Models;
+using AlteDex.Services;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -20,6 +22,22 @@ namespace AlteDex.Tests
         {
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Folder);
+            // Dastur kabi: tenant kirishda (tranzaksiyalardan oldin) yuklanadi
+            _ = TenantContext.Current;
+        }
+
+        /// <summary>Bugungi chek (to'lov summalari bilan) yozadi.</summary>
+        public static Receipt SaveReceipt(int shiftId, string method, decimal total, decimal cash = 0, decimal card = 0, string staffName = "")
+        {
+            var rec = new Receipt
+            {
+                ReceiptNumber = "CHK-TEST-" + Guid.NewGuid().ToString("N").Substring(0, 6), TableNumber = "Stol 1",
+                WaiterName = "Otabek Nurmatov", CashierName = "Jasur Toshev", PaymentMethod = method,
+                Subtotal = total, GrandTotal = total, CashAmount = cash, CardAmount = card, StaffEmployeeName = staffName,
+                CreatedAt = DateTime.Now, Status = "To'langan"
+            };
+            DatabaseService.SaveReceipt(rec, shiftId);
+            return rec;
         }
     }
 }
