@@ -85,6 +85,7 @@ namespace AlteDex.Services
                 CreateTables();
                 MigrateSchema();
                 SeedIfEmpty();
+                GetAllPrinters(); // seeds the default printers on a clean database
                 // Migration of plaintext PINs to salted hashes. Runs on every launch.
                 MigrateLegacyPins();
             }

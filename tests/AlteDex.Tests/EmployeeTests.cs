@@ -27,6 +27,7 @@ namespace AlteDex.Tests
             Assert.Equal(21, DatabaseService.GetAllProducts().Count(p => p.Id <= 21));
             Assert.Equal(new[] { "Asosiy Zal", "Terassa", "VIP Xonalar" }, DatabaseService.GetAllZones().Take(3));
             Assert.Equal(12, DatabaseService.GetAllTables().Count(t => t.Id <= 12));
+            Assert.Equal("Asosiy Kassa Printeri", DatabaseService.GetDefaultCashierPrinter().Name);
             Assert.Equal("OBTETRO", DatabaseService.GetSetting("SystemBrandName"));
             Assert.Equal("10", DatabaseService.GetSetting("ServiceChargeRate"));
             Assert.Equal("so'm", DatabaseService.GetSetting("Currency"));
