@@ -1,5 +1,6 @@
 using System;
 using System.Data.SQLite;
+using System.IO;
 using System.Linq;
 using AlteDex.Services;
 using Xunit;
@@ -69,7 +70,7 @@ namespace AlteDex.Tests
         public void CloseShift_StoresTotalsAndLeavesABackup()
         {
             int shift = DatabaseService.OpenShift(705, "Test Kassir");
-            int backupsBefore = DatabaseService.GetBackupFiles().Count;
+            foreach (var file in Directory.GetFiles(DatabaseService.GetBackupFolderPath())) File.Delete(file);
 
             DatabaseService.CloseShift(shift, 100000, 60000, 20000, 18000, 3, 95000, -5000);
 
@@ -86,7 +87,7 @@ namespace AlteDex.Tests
                 Assert.True(r.Read());
                 Assert.Equal(new[] { 100000m, 60000m, 20000m, 18000m, 3m, 95000m, -5000m }, Enumerable.Range(0, 7).Select(i => Convert.ToDecimal(r.GetValue(i))));
             }
-            Assert.True(DatabaseService.GetBackupFiles().Count > backupsBefore);
+            Assert.NotEmpty(DatabaseService.GetBackupFiles());
         }
     }
 }

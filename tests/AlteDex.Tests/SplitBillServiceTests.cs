@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using AlteDex.Models;
 using AlteDex.Services;
 using Xunit;
@@ -21,6 +22,58 @@ namespace AlteDex.Tests
             Assert.Empty(source);
             Assert.Equal(1.25m, target[0].WeightKg);
             Assert.Equal(200000m, target[0].Total);
+        }
+
+        private static readonly Product Osh = new Product { Id = 1, Name = "To'y Oshi", Unit = "pors", Price = 45000 };
+
+        [Fact]
+        public void MoveItem_MovesOneMergesIntoMatchingLineAndRemovesEmptiedLine()
+        {
+            var three = new OrderItem { Product = Osh, Quantity = 3 };
+            var withNote = new OrderItem { Product = Osh, Quantity = 1, Notes = "Piyozsiz" };
+            var source = new List<OrderItem> { three, withNote };
+            var target = new List<OrderItem>();
+
+            Assert.True(SplitBillService.MoveItem(source, target, three, 1));
+            Assert.Equal(2, three.Quantity);
+            Assert.Equal(1, Assert.Single(target).Quantity);
+
+            Assert.True(SplitBillService.MoveItem(source, target, three, 5));
+            Assert.Equal(3, Assert.Single(target).Quantity);
+            Assert.DoesNotContain(three, source);
+
+            Assert.True(SplitBillService.MoveItem(source, target, withNote, 1));
+            Assert.Equal(2, target.Count);
+            Assert.Equal("Piyozsiz", target[1].Notes);
+            Assert.Empty(source);
+        }
+
+        [Fact]
+        public void MoveItem_RefusesAnItemNotInTheSourceOrNothingToMove()
+        {
+            var item = new OrderItem { Product = Osh, Quantity = 2 };
+            var source = new List<OrderItem> { item };
+            var target = new List<OrderItem>();
+
+            Assert.False(SplitBillService.MoveItem(source, target, new OrderItem { Product = Osh }, 1));
+            Assert.False(SplitBillService.MoveItem(source, target, item, 0));
+            Assert.Empty(target);
+            Assert.Equal(2, item.Quantity);
+        }
+
+        [Fact]
+        public void FormatSplitPreCheck_ShowsPartFeeAndPayable()
+        {
+            var items = new List<OrderItem> { new OrderItem { Product = Osh, Quantity = 2, Notes = "Qazisi alohida" } };
+
+            string text = SplitBillService.FormatSplitPreCheck("Stol 4", "Otabek Nurmatov", 2, 3, items, 0.10m, 9000);
+
+            Assert.Contains("BO'LINGAN PRE-CHEK (2/3)", text);
+            Assert.Contains("Xizmat haqi (10%):", text);
+            Assert.Contains("9,000 so'm", text.Split('\n').Single(l => l.StartsWith("Xizmat haqi")));
+            Assert.Contains("-9,000 so'm", text);
+            Assert.Matches(@"TO'LANADIGAN SUMMA:\s+90,000 SO'M", text);
+            Assert.Contains("Qazisi alohida", text);
         }
     }
 }

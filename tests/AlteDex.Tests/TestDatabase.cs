@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using AlteDex.Models;
@@ -22,6 +23,7 @@ namespace AlteDex.Tests
         {
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Folder);
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             // Dastur kabi: tenant kirishda (tranzaksiyalardan oldin) yuklanadi
             _ = TenantContext.Current;
         }
