@@ -293,13 +293,7 @@ namespace AlteDex
             target.OpenedAt = joining ? target.OpenedAt : source.OpenedAt;
             target.Status = TableStatus.Occupied;
 
-            DatabaseService.ClearActiveTableOrder(source.Id);
-            source.Status = TableStatus.Free;
-            source.CartItems = new List<OrderItem>();
-            source.TotalAmount = 0;
-            source.GuestCount = 0;
-            source.WaiterName = null;
-            source.OpenedAt = null;
+            FreeTable(source);
 
             _extrasTable = target; // chegirma va mijoz buyurtma bilan birga ko'chadi
             OpenOrder(target);
