@@ -68,11 +68,16 @@ namespace AlteDex.Tests
             Assert.Equal(-1, IndexOf(plain, Drawer));
             Assert.Equal(-1, IndexOf(plain, Cut));
 
-            byte[] full = PrintToListener("Chek", true, true, true);
-            int textAt = IndexOf(full, Encoding.UTF8.GetBytes("Chek"));
-            Assert.True(IndexOf(full, Beep) > textAt);
-            Assert.True(IndexOf(full, Drawer) > textAt);
-            Assert.True(IndexOf(full, Cut) > textAt);
+            byte[] cutOnly = PrintToListener("Chek", true, false, false);
+            int textAt = IndexOf(cutOnly, Encoding.UTF8.GetBytes("Chek"));
+            Assert.True(IndexOf(cutOnly, Cut) > textAt);
+            Assert.Equal(-1, IndexOf(cutOnly, Beep));
+            Assert.Equal(-1, IndexOf(cutOnly, Drawer));
+
+            byte[] drawerAndBeep = PrintToListener("Chek", false, true, true);
+            Assert.True(IndexOf(drawerAndBeep, Drawer) > textAt);
+            Assert.True(IndexOf(drawerAndBeep, Beep) > textAt);
+            Assert.Equal(-1, IndexOf(drawerAndBeep, Cut));
         }
 
         [Fact]
