@@ -211,7 +211,7 @@ namespace AlteDex.Services
         public static int GetNextReceiptNumber()
         {
             using var c = GetConn();
-            using var cmd = new SQLiteCommand("SELECT COALESCE(MAX(Id),1000) + 1 FROM Receipts;", c);
+            using var cmd = new SQLiteCommand("SELECT COALESCE(MAX(Id),0) + 1001 FROM Receipts;", c);
             return Convert.ToInt32(cmd.ExecuteScalar());
         }
 

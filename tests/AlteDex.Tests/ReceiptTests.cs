@@ -38,6 +38,17 @@ namespace AlteDex.Tests
         }
 
         [Fact]
+        public void GetNextReceiptNumber_CountsOnFrom1001()
+        {
+            int next = DatabaseService.GetNextReceiptNumber();
+            Assert.True(next > 1000);
+
+            TestDatabase.SaveReceipt(0, "NAQD PUL", 10000, cash: 10000);
+
+            Assert.Equal(next + 1, DatabaseService.GetNextReceiptNumber());
+        }
+
+        [Fact]
         public void CancelReceipt_MarksReasonAndWho_UnknownIdIsFalse()
         {
             var rec = TestDatabase.SaveReceipt(0, "UZCARD / HUMO", 50000, card: 50000);
