@@ -76,6 +76,7 @@ namespace AlteDex.Models
                 {
                     _quantity = value;
                     OnPropertyChanged(nameof(Quantity));
+                    OnPropertyChanged(nameof(DisplayQuantityText));
                     OnPropertyChanged(nameof(Total));
                     OnPropertyChanged(nameof(FormattedTotal));
                     OnPropertyChanged(nameof(DisplayAmountText));
