@@ -73,19 +73,19 @@ namespace AlteDex
         }
 
         /// <summary>Smena hisoboti matni; declaredCash = -1 bo'lsa (X-hisobot) sanalgan pul ko'rsatilmaydi.</summary>
-        private string FormatShiftReport(Shift shift, List<Receipt> recs, decimal declaredCash, decimal diffCash)
+        private string FormatShiftReport(Shift shift, List<Receipt> recs, decimal expectedCash, decimal declaredCash, decimal diffCash)
         {
             DatabaseService.GetCashMovementTotals(_shiftId, out decimal cashIn, out decimal cashOut);
             return ReceiptFormatter.FormatZReport(shift.Id, shift.EmployeeName, shift.StartedAt, DateTime.Now, recs.Count,
                 recs.Sum(r => r.CashAmount), recs.Sum(r => r.CardAmount), recs.Sum(r => r.OnlineAmount), recs.Sum(r => r.ServiceFee),
-                recs.Sum(r => r.GrandTotal), 0, cashIn, cashOut, DatabaseService.GetCurrentShiftCashBalance(_shiftId),
+                recs.Sum(r => r.GrandTotal), 0, cashIn, cashOut, expectedCash,
                 40, TenantContext.Current.TenantName, declaredCash, diffCash);
         }
 
         private void ZReportView_XReportRequested()
         {
             var shift = DatabaseService.GetShiftById(_shiftId);
-            if (shift != null) ReceiptDetailModal.ShowReceipt("X-hisobot", FormatShiftReport(shift, ShiftReceipts(shift), -1, 0));
+            if (shift != null) ReceiptDetailModal.ShowReceipt("X-hisobot", FormatShiftReport(shift, ShiftReceipts(shift), DatabaseService.GetCurrentShiftCashBalance(_shiftId), -1, 0));
         }
 
         private void BlindCloseModal_CloseShiftSubmitted(decimal countedCash, string notes)
@@ -95,7 +95,7 @@ namespace AlteDex
             var recs = ShiftReceipts(shift);
             decimal expected = DatabaseService.GetCurrentShiftCashBalance(_shiftId);
             decimal difference = ShiftManager.CalculateCashDifference(countedCash, expected);
-            string report = FormatShiftReport(shift, recs, countedCash, difference);
+            string report = FormatShiftReport(shift, recs, expected, countedCash, difference);
 
             DatabaseService.CloseShift(_shiftId, recs.Sum(r => r.CashAmount), recs.Sum(r => r.CardAmount), recs.Sum(r => r.OnlineAmount),
                 recs.Sum(r => r.ServiceFee), recs.Count, countedCash, difference);
