@@ -13,6 +13,7 @@ namespace AlteDex.Views.Modals
     {
         private OrderItem _currentItem;
         private int _quantity = 1;
+        private bool _freshInput = true;
 
         public event Action<OrderItem, int> QuantityConfirmed;
         public event Action Closed;
@@ -28,6 +29,7 @@ namespace AlteDex.Views.Modals
 
             _currentItem = item;
             _quantity = item.Quantity > 0 ? item.Quantity : 1;
+            _freshInput = true;
 
             TxtItemTitle.Text = $"🔢 {item.Name}";
             TxtItemSubtitle.Text = $"Dona narxi: {item.Price:N0} so'm | Hozirgi soni: {item.Quantity}";
@@ -91,8 +93,8 @@ namespace AlteDex.Views.Modals
                 string val = btn.Content.ToString();
                 string currentStr = _quantity.ToString();
                 
-                // Agar 0 bo'lsa yoki boshlang'ich 1 bo'lsa ustidan bosganda yangi raqam yozsin
-                if (currentStr == "0" || (currentStr == "1" && TxtQuantityDisplay.Text == "1"))
+                // Agar 0 bo'lsa yoki ochilgandan (yoki C dan) keyingi birinchi raqam bo'lsa ustidan yangi raqam yozsin
+                if (currentStr == "0" || _freshInput)
                 {
                     currentStr = val;
                 }
@@ -100,6 +102,7 @@ namespace AlteDex.Views.Modals
                 {
                     currentStr += val;
                 }
+                _freshInput = false;
 
                 if (int.TryParse(currentStr, out int parsedVal) && parsedVal <= 999)
                 {
@@ -112,6 +115,7 @@ namespace AlteDex.Views.Modals
         private void NumpadClear_Click(object sender, RoutedEventArgs e)
         {
             _quantity = 1;
+            _freshInput = true;
             UpdateDisplay();
         }
 

@@ -16,6 +16,7 @@ namespace AlteDex.Views.Modals
         private string _weightText = "1.0";
         private decimal _weightKg = 1.0m;
         private decimal _calculatedTotal = 0;
+        private bool _freshInput = true;
 
         public event Action<Product, decimal, decimal, OrderItem> WeightConfirmed;
         public event Action Closed;
@@ -46,6 +47,7 @@ namespace AlteDex.Views.Modals
             }
 
             _weightText = _weightKg.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture);
+            _freshInput = true;
 
             TxtItemTitle.Text = $"⚖\uFE0F {product.Name}";
             TxtItemSubtitle.Text = $"1 kg narxi: {product.Price:N0} so'm";
@@ -130,7 +132,7 @@ namespace AlteDex.Views.Modals
             if (sender is Button btn)
             {
                 string val = btn.Content.ToString();
-                if (_weightText == "1.0" || _weightText == "0")
+                if (_freshInput || _weightText == "0")
                 {
                     _weightText = val;
                 }
@@ -141,6 +143,7 @@ namespace AlteDex.Views.Modals
                         _weightText += val;
                     }
                 }
+                _freshInput = false;
                 UpdateCalculations();
             }
         }
@@ -150,6 +153,7 @@ namespace AlteDex.Views.Modals
             if (!_weightText.Contains("."))
             {
                 if (string.IsNullOrEmpty(_weightText)) _weightText = "0."; else _weightText += ".";
+                _freshInput = false;
                 UpdateCalculations();
             }
         }
