@@ -59,7 +59,7 @@ namespace AlteDex.Services
             for (int i = 0; i < targetList.Count; i++)
             {
                 var t = targetList[i];
-                if (t != null && t.Product != null && itemToMove.Product != null &&
+                if (t != null && t.Product != null && itemToMove.Product != null && !itemToMove.IsWeightItem &&
                     t.Product.Id == itemToMove.Product.Id &&
                     t.Notes == itemToMove.Notes &&
                     t.ModifierExtraPrice == itemToMove.ModifierExtraPrice)

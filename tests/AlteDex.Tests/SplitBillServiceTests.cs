@@ -22,6 +22,13 @@ namespace AlteDex.Tests
             Assert.Empty(source);
             Assert.Equal(1.25m, target[0].WeightKg);
             Assert.Equal(200000m, target[0].Total);
+
+            // Ikkinchi vaznli qator birlashtirilmaydi: o'z og'irligi bilan alohida qator bo'ladi
+            var second = new OrderItem { Product = Qozichoq, WeightKg = 0.8m };
+            source.Add(second);
+            Assert.True(SplitBillService.MoveItem(source, target, second, 1));
+            Assert.Equal(new[] { 1.25m, 0.8m }, target.Select(i => i.WeightKg));
+            Assert.Equal(328000m, SplitBillService.CalculateSubtotal(target));
         }
 
         private static readonly Product Osh = new Product { Id = 1, Name = "To'y Oshi", Unit = "pors", Price = 45000 };
