@@ -57,7 +57,7 @@ namespace AlteDex
         // ============================================================
         private List<Receipt> ShiftReceipts(Shift shift)
         {
-            return DatabaseService.GetBusinessDayReceipts(shift.StartedAt, DateTime.Now).Where(r => !r.IsCancelled).ToList();
+            return DatabaseService.GetBusinessDayReceipts(shift.StartedAt, DateTime.Now).Where(r => !r.IsCancelled && r.ShiftId == shift.Id).ToList();
         }
 
         private void UpdateZReport()

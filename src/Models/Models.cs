@@ -298,6 +298,7 @@ namespace AlteDex.Models
         public int      GuestCount   { get; set; }      // Mehmonlar soni
         public DateTime CreatedAt   { get; set; }       // Check yaratilgan vaqt
         public string   Status       { get; set; }      // "Saqlangan", "Bekor qilingan"
+        public int      ShiftId      { get; set; }      // Qaysi smenada saqlangan
 
         // ── TiMi PerX: To'lov taqsimoti ──
         // Izoh: Receipt-da naqd / karta / onlayn bo'yicha alohida summalar normalizatsiya bilan

@@ -138,6 +138,7 @@ namespace AlteDex.Services
                     GuestCount = r["GuestCount"] != DBNull.Value ? Convert.ToInt32(r["GuestCount"]) : 0,
                     CreatedAt = DateTime.Parse(r.GetString(r.GetOrdinal("CreatedAt"))),
                     Status = r.GetString(r.GetOrdinal("Status")),
+                    ShiftId = r["ShiftId"] != DBNull.Value ? Convert.ToInt32(r["ShiftId"]) : 0,
                     CashAmount = HasColumn(r, "CashAmount") && r["CashAmount"] != DBNull.Value ? Convert.ToDecimal(r["CashAmount"]) : 0m,
                     CardAmount = HasColumn(r, "CardAmount") && r["CardAmount"] != DBNull.Value ? Convert.ToDecimal(r["CardAmount"]) : 0m,
                     OnlineAmount = HasColumn(r, "OnlineAmount") && r["OnlineAmount"] != DBNull.Value ? Convert.ToDecimal(r["OnlineAmount"]) : 0m,

@@ -67,6 +67,20 @@ namespace AlteDex.Tests
         }
 
         [Fact]
+        public void BusinessDayReceipts_CarryTheShiftTheyWereSavedIn()
+        {
+            int shiftA = DatabaseService.OpenShift(706, "Test Menejer");
+            int shiftB = DatabaseService.OpenShift(707, "Test Kassir");
+            var inA = TestDatabase.SaveReceipt(shiftA, "NAQD PUL", 100000, cash: 100000);
+            var inB = TestDatabase.SaveReceipt(shiftB, "UZCARD / HUMO", 40000, card: 40000);
+
+            var day = DatabaseService.GetBusinessDayReceipts(DateTime.Today, DateTime.Now.AddMinutes(1));
+
+            Assert.Equal(shiftA, day.Single(r => r.Id == inA.Id).ShiftId);
+            Assert.Equal(shiftB, day.Single(r => r.Id == inB.Id).ShiftId);
+        }
+
+        [Fact]
         public void CloseShift_StoresTotalsAndLeavesABackup()
         {
             int shift = DatabaseService.OpenShift(705, "Test Kassir");
