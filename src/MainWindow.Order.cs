@@ -220,7 +220,7 @@ namespace AlteDex
         private void BtnPreCheck_Click(object sender, RoutedEventArgs e)
         {
             if (_table == null || _cart.Count == 0) return;
-            string text = ReceiptFormatter.FormatPreCheck(_table.Number, _table.WaiterName, _cart, Subtotal, ServiceFee, _discount, Payable,
+            string text = ReceiptFormatter.FormatPreCheck(_table.Number, _table.WaiterName, _cart, Subtotal, ServiceFee, Discount, Payable,
                 _table.GuestCount, 40, TenantContext.Current.TenantName, "", "", "", _customer);
             PrintToCashier(text);
             _table.Status = TableStatus.PreCheck;

@@ -17,8 +17,8 @@ namespace AlteDex
         private PaymentMethodItem _payMethod;   // tanlangan to'lov turi
 
         private List<OrderItem> PayItems => _payItems ?? _cart.ToList();
-        private decimal PayDiscount => _payItems == null ? _discount : 0;
-        private decimal PayBonus => _payItems == null ? BonusFor(_discount) : 0;
+        private decimal PayDiscount => _payItems == null ? Discount : 0;
+        private decimal PayBonus => _payItems == null ? BonusFor(Discount) : 0;
         private decimal PaySubtotal => CheckoutCalculator.CalculateSubtotal(PayItems);
         private decimal PayFee => CheckoutCalculator.CalculateServiceFee(PaySubtotal, _serviceFeeRate);
         private decimal PayTotal => CheckoutCalculator.CalculatePayableTotal(PaySubtotal, PayFee, PayDiscount, PayBonus);

@@ -209,14 +209,16 @@ namespace AlteDex
         // ============================================================
         private decimal Subtotal => CheckoutCalculator.CalculateSubtotal(_cart);
         private decimal ServiceFee => CheckoutCalculator.CalculateServiceFee(Subtotal, _serviceFeeRate);
-        private decimal PayableBeforeBonus => CheckoutCalculator.CalculatePayableTotal(Subtotal, ServiceFee, _discount);
-        private decimal Payable => CheckoutCalculator.CalculatePayableTotal(Subtotal, ServiceFee, _discount, BonusFor(_discount));
+        private decimal Discount => CheckoutCalculator.SanitizeDiscount(_discount, Subtotal);
+        private decimal PayableBeforeBonus => CheckoutCalculator.CalculatePayableTotal(Subtotal, ServiceFee, Discount);
+        private decimal Payable => CheckoutCalculator.CalculatePayableTotal(Subtotal, ServiceFee, Discount, BonusFor(Discount));
 
-        /// <summary>Bonus chegirmali buyurtmaga faqat sozlama ruxsat bersa ishlatiladi.</summary>
+        /// <summary>Bonus chegirmali buyurtmaga faqat sozlama ruxsat bersa ishlatiladi; joriy summa va balansga qayta cheklanadi.</summary>
         private decimal BonusFor(decimal discount)
         {
             if (_customer == null) return 0;
-            return discount > 0 && !LoyaltyService.GetLoyaltySettings().AllowOnDiscountedOrders ? 0 : _bonus;
+            if (discount > 0 && !LoyaltyService.GetLoyaltySettings().AllowOnDiscountedOrders) return 0;
+            return LoyaltyService.SanitizeBonusToSpend(PayableBeforeBonus, _customer.BonusBalance, _bonus);
         }
 
         /// <summary>Savat o'zgargandan keyin: stolga yozish, summani hisoblash va bazada saqlash.</summary>
@@ -236,8 +238,8 @@ namespace AlteDex
             TxtOrderTotals.Text =
                 $"Oraliq summa: {Subtotal:N0} so'm\n" +
                 $"Xizmat haqi ({_serviceFeeRate * 100m:0.#}%): {ServiceFee:N0} so'm\n" +
-                $"Chegirma: -{_discount:N0} so'm\n" +
-                $"Bonus: -{BonusFor(_discount):N0} so'm" +
+                $"Chegirma: -{Discount:N0} so'm\n" +
+                $"Bonus: -{BonusFor(Discount):N0} so'm" +
                 (_customer != null ? $"\nMijoz: {_customer.DisplayNameWithBonus}" : "");
             TxtOrderPayable.Text = $"JAMI: {Payable:N0} so'm";
             RefreshFloor();
