@@ -295,7 +295,7 @@ namespace AlteDex
 
             FreeTable(source);
 
-            _extrasTable = target; // chegirma va mijoz buyurtma bilan birga ko'chadi
+            _orderExtras[target.Id] = (_discount, _discountReason, _customer, _bonus); // chegirma va mijoz buyurtma bilan birga ko'chadi
             OpenOrder(target);
             CartChanged();
         }

@@ -184,7 +184,6 @@ namespace AlteDex
             if (_cart.Count == 0)
             {
                 FreeTable(_table);
-                ResetOrderExtras(null);
                 CloseOrder();
             }
             else
@@ -223,10 +222,11 @@ namespace AlteDex
             return earned;
         }
 
-        /// <summary>Stolni bo'shatadi (buyurtma bazadan o'chiriladi).</summary>
-        private static void FreeTable(RestaurantTable table)
+        /// <summary>Stolni bo'shatadi (buyurtma bazadan, chegirma va mijoz xotiradan o'chiriladi).</summary>
+        private void FreeTable(RestaurantTable table)
         {
             DatabaseService.ClearActiveTableOrder(table.Id);
+            _orderExtras.Remove(table.Id);
             table.Status = TableStatus.Free;
             table.CartItems = new List<OrderItem>();
             table.TotalAmount = 0;

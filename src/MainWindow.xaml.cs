@@ -25,10 +25,11 @@ namespace AlteDex
         private readonly ObservableCollection<OrderItem> _cart = new ObservableCollection<OrderItem>();
         private decimal _serviceFeeRate = 0.10m;
 
-        // Joriy buyurtma chegirmasi va mijozi (_extrasTable stoliga tegishli)
-        private RestaurantTable _extrasTable;
+        // Joriy buyurtma chegirmasi va mijozi; har bir stolniki stol Id bo'yicha, stol to'languncha yoki bo'shaguncha saqlanadi
+        private readonly Dictionary<int, (decimal Discount, string Reason, Customer Customer, decimal Bonus)> _orderExtras =
+            new Dictionary<int, (decimal Discount, string Reason, Customer Customer, decimal Bonus)>();
         private decimal _discount;
-        private string _discountReason = "";
+        private string _discountReason;
         private Customer _customer;
         private decimal _bonus;
 
@@ -178,7 +179,7 @@ namespace AlteDex
 
         private void OpenOrder(RestaurantTable table)
         {
-            if (_extrasTable != table) ResetOrderExtras(table);
+            LoadOrderExtras(table);
             _table = table;
             _cart.Clear();
             foreach (var item in table.CartItems ?? new List<OrderItem>()) _cart.Add(item);
@@ -195,13 +196,10 @@ namespace AlteDex
             RefreshFloor();
         }
 
-        private void ResetOrderExtras(RestaurantTable table)
+        private void LoadOrderExtras(RestaurantTable table)
         {
-            _extrasTable = table;
-            _discount = 0;
-            _discountReason = "";
-            _customer = null;
-            _bonus = 0;
+            _orderExtras.TryGetValue(table.Id, out var extras);
+            (_discount, _discountReason, _customer, _bonus) = extras;
         }
 
         // ============================================================
@@ -226,6 +224,7 @@ namespace AlteDex
         {
             if (_table == null) return;
             _table.CartItems = _cart.ToList();
+            _orderExtras[_table.Id] = (_discount, _discountReason, _customer, _bonus);
             _table.TotalAmount = Payable;
             DatabaseService.SaveActiveTableOrder(_table);
             UpdateOrderView();
