@@ -15,6 +15,8 @@ namespace AlteDex
     public partial class MainWindow
     {
         private List<Product> _products = new List<Product>();
+        private OrderItem _modifiersItem;         // ModifiersModal ochilgan qator
+        private decimal _modifiersPriceBefore;    // va uning ochilgandagi qo'shimcha narxi
 
         private void WireOrderEvents()
         {
@@ -34,7 +36,7 @@ namespace AlteDex
             ItemNotesModal.NoteSaved += (item, note) => { item.Notes = note; CartChanged(); };
             ItemNotesModal.Closed += UpdateOrderView;
             ModifiersModal.ModifiersSaved += item => CartChanged();
-            ModifiersModal.CloseRequested += CartChanged; // modal narxni item ustida o'zgartiradi
+            ModifiersModal.CloseRequested += () => { _modifiersItem.ModifierExtraPrice = _modifiersPriceBefore; UpdateOrderView(); }; // modal narxni item ustida o'zgartiradi: yopilsa avvalgi narx qaytadi
             UnsentDraftAlertModal.ActionCompleted += UnsentDraftAlertModal_ActionCompleted;
             UnsentDraftAlertModal.Closed += UpdateOrderView;
 
@@ -144,7 +146,10 @@ namespace AlteDex
         private void BtnItemModifiers_Click(object sender, RoutedEventArgs e)
         {
             var item = ItemOf(sender);
-            if (item != null) ModifiersModal.Open(item);
+            if (item == null) return;
+            _modifiersItem = item;
+            _modifiersPriceBefore = item.ModifierExtraPrice;
+            ModifiersModal.Open(item);
         }
 
         private void BtnItemRemove_Click(object sender, RoutedEventArgs e)
