@@ -66,16 +66,36 @@ namespace AlteDex
 
         private void GuestCountModal_GuestCountConfirmed(RestaurantTable table, int guests)
         {
-            if (table.Status == TableStatus.Reserved)
-            {
-                var res = DatabaseService.GetReservationForTable(table.Id);
-                if (res != null) DatabaseService.UpdateReservationStatus(res.Id, "Completed");
-            }
+            CompleteReservation(table);
             table.GuestCount = guests;
             table.Status = TableStatus.Occupied;
             table.WaiterName = _employee.Name;
             table.OpenedAt = DateTime.Now;
             OpenOrder(table);
+        }
+
+        /// <summary>Bron qilingan stol egallanganda uning broni yakunlanadi.</summary>
+        private static void CompleteReservation(RestaurantTable table)
+        {
+            if (table.Status != TableStatus.Reserved) return;
+            var res = DatabaseService.GetReservationForTable(table.Id);
+            if (res != null) DatabaseService.UpdateReservationStatus(res.Id, "Completed");
+        }
+
+        /// <summary>Pre-chek chiqarilgan stol qulflangan: ogohlantiradi va true qaytaradi.</summary>
+        private bool PreCheckLocked(RestaurantTable table)
+        {
+            if (table.Status != TableStatus.PreCheck) return false;
+            Alert("Pre-chek chiqarilgan", "Bu stol uchun pre-chek chiqarilgan. Yangi taom qo'shish uchun avval qulfni oching.");
+            return true;
+        }
+
+        /// <summary>Oshxonaga yuborilgan qatorning miqdori va modifikatorlari o'zgartirilmaydi.</summary>
+        private bool SentLocked(OrderItem item)
+        {
+            if (!item.IsSentToKitchen) return false;
+            Alert("Oshxonaga yuborilgan", $"'{item.Name}' oshxonaga yuborilgan, uni o'zgartirib bo'lmaydi. Qo'shimcha porsiyani menyudan yangi qator qilib qo'shing, kamaytirish uchun ✕ (VOID) dan foydalaning.");
+            return true;
         }
 
         // ============================================================
@@ -98,12 +118,7 @@ namespace AlteDex
 
         private void BtnProduct_Click(object sender, RoutedEventArgs e)
         {
-            if (!(((Button)sender).Tag is Product product) || _table == null) return;
-            if (_table.Status == TableStatus.PreCheck)
-            {
-                Alert("Pre-chek chiqarilgan", "Bu stol uchun pre-chek chiqarilgan. Yangi taom qo'shish uchun avval qulfni oching.");
-                return;
-            }
+            if (!(((Button)sender).Tag is Product product) || _table == null || PreCheckLocked(_table)) return;
             if (product.IsWeightItem)
             {
                 WeightModal.Open(product);
@@ -132,7 +147,7 @@ namespace AlteDex
         private void BtnItemQuantity_Click(object sender, RoutedEventArgs e)
         {
             var item = ItemOf(sender);
-            if (item == null) return;
+            if (item == null || PreCheckLocked(_table) || SentLocked(item)) return;
             if (item.IsWeightItem) WeightModal.Open(item.Product, item.WeightKg, item);
             else ItemQuantityModal.Open(item);
         }
@@ -140,13 +155,13 @@ namespace AlteDex
         private void BtnItemNotes_Click(object sender, RoutedEventArgs e)
         {
             var item = ItemOf(sender);
-            if (item != null) ItemNotesModal.Open(item);
+            if (item != null && !PreCheckLocked(_table)) ItemNotesModal.Open(item);
         }
 
         private void BtnItemModifiers_Click(object sender, RoutedEventArgs e)
         {
             var item = ItemOf(sender);
-            if (item == null) return;
+            if (item == null || PreCheckLocked(_table) || SentLocked(item)) return;
             _modifiersItem = item;
             _modifiersPriceBefore = item.ModifierExtraPrice;
             ModifiersModal.Open(item);
@@ -155,7 +170,7 @@ namespace AlteDex
         private void BtnItemRemove_Click(object sender, RoutedEventArgs e)
         {
             var item = ItemOf(sender);
-            if (item == null || _table == null) return;
+            if (item == null || _table == null || PreCheckLocked(_table)) return;
             if (!item.IsSentToKitchen)
             {
                 _cart.Remove(item);
@@ -283,13 +298,14 @@ namespace AlteDex
         // ============================================================
         private void BtnTransfer_Click(object sender, RoutedEventArgs e)
         {
-            if (_table != null && _cart.Count > 0) TableTransferModal.Open(_table, _tables, Payable);
+            if (_table != null && _cart.Count > 0 && !PreCheckLocked(_table)) TableTransferModal.Open(_table, _tables, Payable);
         }
 
         private void TableTransferModal_TableSelected(RestaurantTable target)
         {
             var source = _table;
-            if (source == null || target == source) return;
+            if (source == null || target == source || PreCheckLocked(target)) return;
+            CompleteReservation(target);
 
             bool joining = target.Status != TableStatus.Free && target.Status != TableStatus.Reserved;
             target.CartItems = (joining && target.CartItems != null ? target.CartItems : new List<OrderItem>()).Concat(_cart).ToList();
