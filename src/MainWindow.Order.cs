@@ -53,7 +53,7 @@ namespace AlteDex
             SplitBillModal.CloseRequested += UpdateOrderView;
 
             DiscountModal.DiscountApplied += DiscountModal_DiscountApplied;
-            DiscountModal.DiscountReset += () => { _discount = 0; _discountReason = ""; CartChanged(); };
+            DiscountModal.DiscountReset += () => { _discount = 0; _discountReason = null; CartChanged(); };
             DiscountModal.Closed += UpdateOrderView;
             CustomerBonusModal.CustomerAttached += (c, bonus) => { _customer = c; _bonus = bonus; CartChanged(); };
             CustomerBonusModal.CustomerDetached += () => { _customer = null; _bonus = 0; CartChanged(); };

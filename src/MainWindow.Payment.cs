@@ -28,8 +28,8 @@ namespace AlteDex
             ReceiptDetailModal.PrintRequested += text => PrintToCashier(text);
             ReceiptDetailModal.Closed += UpdateOrderView;
             ReceiptsView.ViewDetailRequested += r => ReceiptDetailModal.ShowReceipt($"Chek {r.ReceiptNumber}",
-                ReceiptFormatter.FormatPaymentReceipt(r, DatabaseService.GetReceiptItems(r.Id)));
-            ReceiptsView.ReprintRequested += r => PrintToCashier(ReceiptFormatter.FormatReprintReceipt(r, DatabaseService.GetReceiptItems(r.Id)));
+                ReceiptFormatter.FormatPaymentReceipt(r, DatabaseService.GetReceiptItems(r.Id), companyName: TenantContext.Current.TenantName));
+            ReceiptsView.ReprintRequested += r => PrintToCashier(ReceiptFormatter.FormatReprintReceipt(r, DatabaseService.GetReceiptItems(r.Id), TenantContext.Current.TenantName));
             ReceiptsView.CancelRequested += ReceiptsView_CancelRequested;
             ReceiptsView.RefreshRequested += LoadReceipts;
         }
@@ -183,7 +183,6 @@ namespace AlteDex
             _payItems = null;
             if (_cart.Count == 0)
             {
-                FreeTable(_table);
                 CloseOrder();
             }
             else
@@ -256,7 +255,7 @@ namespace AlteDex
                     if (!DatabaseService.CancelReceipt(r.Id, reason, manager.Name)) return;
                     DatabaseService.LogSecurityEvent(_employee.Name, _employee.Role, "CHEK_BEKOR", r.TableNumber,
                         $"{r.ReceiptNumber} bekor qilindi ({r.FormattedTotal})", reason, manager.Name);
-                    PrintToCashier(ReceiptFormatter.FormatCancellationReceipt(r, DatabaseService.GetReceiptItems(r.Id), reason, manager.Name));
+                    PrintToCashier(ReceiptFormatter.FormatCancellationReceipt(r, DatabaseService.GetReceiptItems(r.Id), reason, manager.Name, TenantContext.Current.TenantName));
                     LoadReceipts();
                     UpdateZReport();
                 });

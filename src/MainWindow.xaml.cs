@@ -127,6 +127,7 @@ namespace AlteDex
                 t.ReservationTime = res.ReservedFor;
                 t.ReservationDeposit = res.DepositAmount;
                 t.ReservationNotes = res.Notes;
+                t.GuestCount = res.GuestCount;
             }
             RefreshFloor();
         }
@@ -190,6 +191,7 @@ namespace AlteDex
         private void CloseOrder()
         {
             CancelPayment();
+            if (_table != null && _cart.Count == 0) FreeTable(_table); // bo'sh buyurtma stolni band qilib turmaydi
             _table = null;
             _cart.Clear();
             OrderPanel.Visibility = Visibility.Collapsed;
