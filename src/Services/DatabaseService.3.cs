@@ -134,8 +134,8 @@ namespace AlteDex.Services
             using (var conn=GetConn())
             {
                 using(var cmd=new SQLiteCommand("DELETE FROM Zones WHERE Name=@n;",conn)){cmd.Parameters.AddWithValue("@n",name);cmd.ExecuteNonQuery();}
-                // move tables in that zone to first remaining zone
-                using(var cmd=new SQLiteCommand("UPDATE Tables SET Zone=(SELECT Name FROM Zones LIMIT 1) WHERE Zone=@n;",conn)){cmd.Parameters.AddWithValue("@n",name);cmd.ExecuteNonQuery();}
+                // move tables in that zone to first remaining zone (none left: they keep their zone)
+                using(var cmd=new SQLiteCommand("UPDATE Tables SET Zone=COALESCE((SELECT Name FROM Zones ORDER BY SortOrder LIMIT 1),Zone) WHERE Zone=@n;",conn)){cmd.Parameters.AddWithValue("@n",name);cmd.ExecuteNonQuery();}
             }
         }
     }

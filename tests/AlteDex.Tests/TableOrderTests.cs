@@ -98,7 +98,7 @@ namespace AlteDex.Tests
         }
 
         [Fact]
-        public void DeleteZone_MovesItsTablesToTheFirstRemainingZone()
+        public void DeleteZone_MovesItsTablesToTheFirstRemainingZoneOrKeepsTheLastZone()
         {
             DatabaseService.SaveZone("Test Zona");
             DatabaseService.SaveTable(new RestaurantTable { Number = "Test Zona Stoli", Zone = "Test Zona", Capacity = 2 });
@@ -108,7 +108,25 @@ namespace AlteDex.Tests
             Assert.DoesNotContain("Test Zona", DatabaseService.GetAllZones());
             var table = DatabaseService.GetAllTables().Single(t => t.Number == "Test Zona Stoli");
             Assert.Equal("Asosiy Zal", table.Zone);
-            DatabaseService.DeleteTable(table.Id);
+
+            // Oxirgi zona o'chirilsa, stollar o'z zonasida qoladi
+            var zones = DatabaseService.GetAllZones();
+            var tables = DatabaseService.GetAllTables();
+            DatabaseService.SaveZone("Test Zona");
+            table.Zone = "Test Zona";
+            DatabaseService.SaveTable(table);
+            try
+            {
+                foreach (var z in zones) DatabaseService.DeleteZone(z);
+                DatabaseService.DeleteZone("Test Zona");
+                Assert.Equal("Test Zona", DatabaseService.GetAllTables().Single(t => t.Id == table.Id).Zone);
+            }
+            finally
+            {
+                foreach (var z in zones) DatabaseService.SaveZone(z);
+                foreach (var t in tables) DatabaseService.SaveTable(t);
+                DatabaseService.DeleteTable(table.Id);
+            }
         }
 
         [Fact]
