@@ -57,7 +57,7 @@ namespace AlteDex.Services
                         string ikpu = (string)item.ikpu_code ?? "05610001001000000";
                         string pkg = (string)item.package_code ?? "796";
                         decimal vat = 12m;
-                        if (item.vat_percent != null) decimal.TryParse(item.vat_percent.ToString(), out vat);
+                        if (item.vat_percent != null) vat = decimal.TryParse(item.vat_percent.ToString(), out decimal parsedVat) ? parsedVat : vat;
 
                         // Avval shu nom bilan mavjudmi? - tekshiramiz
                         int existingId = 0;

@@ -78,7 +78,7 @@ namespace AlteDex.Tests
         {
             DatabaseService.SaveProduct(new Product { CategoryId = 2, Name = "Test Server Norin", Price = 38000, Unit = "pors", IsAvailable = false });
             string json = @"[
-                { ""name"": ""Test Server Lag'mon"", ""category_name"": ""Test Server Toifa"", ""price"": ""41000"", ""unit"": ""pors"", ""is_available"": true },
+                { ""name"": ""Test Server Lag'mon"", ""category_name"": ""Test Server Toifa"", ""price"": ""41000"", ""unit"": ""pors"", ""is_available"": true, ""vat_percent"": """" },
                 { ""name"": ""TEST SERVER NORIN"", ""category_name"": ""Issiq taomlar"", ""price"": 52000, ""unit"": ""kosa"" },
                 { ""name"": """" }
             ]";
@@ -90,6 +90,13 @@ namespace AlteDex.Tests
             var products = DatabaseService.GetAllProducts();
             var added = products.Single(p => p.Name == "Test Server Lag'mon");
             Assert.Equal((cat.Id, 41000m, true), (added.CategoryId, added.Price, added.IsAvailable));
+            using (var conn = new SQLiteConnection($"Data Source={DatabaseService.GetDatabasePath()};Version=3;"))
+            {
+                conn.Open();
+                using var cmd = new SQLiteCommand("SELECT VatPercent FROM Products WHERE Id=@id;", conn);
+                cmd.Parameters.AddWithValue("@id", added.Id);
+                Assert.Equal(12.0, Convert.ToDouble(cmd.ExecuteScalar())); // o'qilmagan QQS standart 12% ni o'zgartirmaydi
+            }
             var updated = products.Single(p => p.Name == "Test Server Norin");
             Assert.Equal((2, 52000m, "kosa", true), (updated.CategoryId, updated.Price, updated.Unit, updated.IsAvailable));
 
