@@ -157,7 +157,8 @@ namespace AlteDex.Services
                     cmd.CommandText = @"
                         SELECT Id, Name, Phone, CardNumber, BonusBalance, CashbackPercent, TotalSpent, VisitsCount, LastVisit, Notes, IsBlocked, CreatedAt
                         FROM Customers 
-                        WHERE CardNumber = @id OR Phone = @id OR Phone LIKE @like LIMIT 1";
+                        WHERE CardNumber = @id OR Phone = @id OR (LENGTH(@id) >= 9 AND Phone LIKE @like)
+                        ORDER BY CardNumber = @id DESC, Phone = @id DESC LIMIT 1";
                     cmd.Parameters.AddWithValue("@id", identifier);
                     cmd.Parameters.AddWithValue("@like", "%" + identifier);
                     using (var reader = cmd.ExecuteReader())
@@ -183,6 +184,7 @@ namespace AlteDex.Services
             {
                 cleanPhone = cleanPhone.Substring(3);
             }
+            if (cleanPhone.Length < 9) return null; // to'liq bo'lmagan raqam har xil mijozga mos kelib qoladi
 
             EnsureCustomerTables();
             using (var conn = GetConn())

@@ -25,6 +25,10 @@ namespace AlteDex.Tests
             Assert.Equal(c.Id, DatabaseService.FindCustomerByCardOrBarcode(" CARD-7001 ").Id);
             Assert.Null(DatabaseService.FindCustomerByCardOrBarcode("CARD-0000"));
             Assert.Null(DatabaseService.FindCustomerByPhone(""));
+            // Raqamsiz yoki to'liq bo'lmagan raqam hech kimni tanlamaydi
+            Assert.Null(DatabaseService.FindCustomerByPhone("abc"));
+            Assert.Null(DatabaseService.FindCustomerByPhone("4567"));
+            Assert.Null(DatabaseService.FindCustomerByCardOrBarcode("4567"));
 
             c.Name = "Test Aziz Karimov";
             DatabaseService.SaveCustomer(c);
