@@ -54,7 +54,7 @@ namespace AlteDex.Services
             if (moveQty > itemToMove.Quantity)
                 moveQty = itemToMove.Quantity;
 
-            // Maqsadli ro'yxatda xuddi shu mahsulot (shu izohlar va modifiers bilan) mavjudligini tekshiramiz
+            // Maqsadli ro'yxatda xuddi shu mahsulot (shu izohlar, modifiers, oshxona holati va mehmon bilan) mavjudligini tekshiramiz
             OrderItem targetItem = null;
             for (int i = 0; i < targetList.Count; i++)
             {
@@ -62,7 +62,8 @@ namespace AlteDex.Services
                 if (t != null && t.Product != null && itemToMove.Product != null && !itemToMove.IsWeightItem &&
                     t.Product.Id == itemToMove.Product.Id &&
                     t.Notes == itemToMove.Notes &&
-                    t.ModifierExtraPrice == itemToMove.ModifierExtraPrice)
+                    t.ModifierExtraPrice == itemToMove.ModifierExtraPrice &&
+                    t.IsSentToKitchen == itemToMove.IsSentToKitchen && t.GuestNumber == itemToMove.GuestNumber)
                 {
                     targetItem = t;
                     break;
@@ -131,7 +132,7 @@ namespace AlteDex.Services
             sb.AppendLine(separator);
 
             // Tovarlar
-            foreach (var item in items)
+            foreach (var item in items ?? new List<OrderItem>())
             {
                 if (item == null) continue;
 
@@ -145,10 +146,10 @@ namespace AlteDex.Services
 
             // Hisob-kitob natijasi
             sb.AppendLine(ReceiptFormatter.FormatRow("Oraliq jami:", $"{subtotal:N0} so'm", lineWidth));
-            int ratePercent = (int)(serviceFeeRate * 100m);
+            decimal ratePercent = serviceFeeRate * 100m;
             if (ratePercent > 0)
             {
-                sb.AppendLine(ReceiptFormatter.FormatRow($"Xizmat haqi ({ratePercent}%):", $"{serviceFee:N0} so'm", lineWidth));
+                sb.AppendLine(ReceiptFormatter.FormatRow($"Xizmat haqi ({ratePercent:0.##}%):", $"{serviceFee:N0} so'm", lineWidth));
             }
             if (discount > 0)
             {

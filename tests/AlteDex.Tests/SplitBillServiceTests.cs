@@ -53,6 +53,14 @@ namespace AlteDex.Tests
             Assert.Equal(2, target.Count);
             Assert.Equal("Piyozsiz", target[1].Notes);
             Assert.Empty(source);
+
+            // Oshxonaga yuborilmagan qator yuborilgan qatorga qo'shilmaydi: alohida qator bo'lib, yuborilmagan qoladi
+            target[0].IsSentToKitchen = true;
+            var unsent = new OrderItem { Product = Osh, Quantity = 1, GuestNumber = 2 };
+            source.Add(unsent);
+            Assert.True(SplitBillService.MoveItem(source, target, unsent, 1));
+            Assert.Equal(3, target[0].Quantity);
+            Assert.Equal((1, false, 2), (target[2].Quantity, target[2].IsSentToKitchen, target[2].GuestNumber));
         }
 
         [Fact]
@@ -81,6 +89,8 @@ namespace AlteDex.Tests
             Assert.Contains("-9,000 so'm", text);
             Assert.Matches(@"TO'LANADIGAN SUMMA:\s+90,000 SO'M", text);
             Assert.Contains("Qazisi alohida", text);
+
+            Assert.Matches(@"TO'LANADIGAN SUMMA:\s+0 SO'M", SplitBillService.FormatSplitPreCheck("Stol 4", null, 1, 2, null, 0.10m, 0));
         }
     }
 }
