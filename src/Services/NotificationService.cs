@@ -19,7 +19,7 @@ namespace AlteDex.Services
         public static event Action OnNotificationsUpdated;
 
         /// <summary>
-        /// Barcha bildirishnomalarni qaytaradi (Singleton global holatda saqlanadi)
+        /// Barcha bildirishnomalar nusxasini qaytaradi (asl ro'yxat Singleton global holatda, qulf ostida saqlanadi)
         /// </summary>
         public static ObservableCollection<NotificationItem> GetNotifications()
         {
@@ -43,7 +43,7 @@ namespace AlteDex.Services
                         }
                     };
                 }
-                return _notifications;
+                return new ObservableCollection<NotificationItem>(_notifications);
             }
         }
 
@@ -87,7 +87,7 @@ namespace AlteDex.Services
 
             var item = new NotificationItem
             {
-                Id = $"REQ-{DateTime.Now.ToString("HHmmss")}-{new Random().Next(100, 999)}",
+                Id = $"REQ-{DateTime.Now.ToString("HHmmss")}-{Guid.NewGuid().ToString("N").Substring(0, 8)}",
                 Title = $"{tableNumber} — Pre-chek Ochish So'rovi",
                 Message = $"Ofitsiant {waiterName} pre-chek chiqarilgan stolga qo'shimcha buyurtma olish uchun ruxsat so'radi.\nIzoh: \"{reason}\"",
                 Type = NotificationType.PreCheckUnlockRequest,

@@ -74,6 +74,10 @@ namespace AlteDex.Tests
             NotificationService.MarkAllAsRead();
             Assert.Equal(0, NotificationService.GetUnreadCount());
 
+            // Qaytgan ro'yxatni aylanib chiqayotganda yangi bildirishnoma qo'shilsa ham xato bo'lmaydi
+            foreach (var n in NotificationService.GetNotifications())
+                NotificationService.AddNotification("Yangi", n.Title, NotificationType.SystemAlert);
+
             NotificationService.ClearAll();
             Assert.Empty(NotificationService.GetNotifications());
         }
