@@ -182,7 +182,13 @@ namespace AlteDex.Services
                 {
                     try
                     {
-                        _beaconListener = new UdpClient(DiscoveryUdpPort);
+                        var listener = new UdpClient(DiscoveryUdpPort);
+                        lock (_beaconLock)
+                        {
+                            // Stop (yoki qayta Start) port ochilguncha chaqirilgan bo'lsa, portni band qilib qolmaymiz
+                            if (!_beaconRunning || _beaconThread != Thread.CurrentThread) { listener.Close(); return; }
+                            _beaconListener = listener;
+                        }
                         _beaconListener.EnableBroadcast = true;
 
                         while (_beaconRunning)
@@ -202,6 +208,19 @@ namespace AlteDex.Services
                         }
                     }
                     catch { }
+                    finally
+                    {
+                        // Oqim tugadi (port band, mijoz xatosi yoki Stop): beaconni qayta ishga tushirish mumkin bo'lsin
+                        lock (_beaconLock)
+                        {
+                            if (_beaconThread == Thread.CurrentThread)
+                            {
+                                _beaconRunning = false;
+                                _beaconListener?.Close();
+                                _beaconListener = null;
+                            }
+                        }
+                    }
                 });
                 _beaconThread.IsBackground = true;
                 _beaconThread.Start();
@@ -389,11 +408,16 @@ namespace AlteDex.Services
             }
             catch { }
 
-            List<string> prefixes = GetLocalSubnetPrefixes();
-            if (prefixes.Count > 0)
+            // Marshrut yo'q (masalan, default gatewaysiz LAN): o'ylab topilgan emas, kompyuterning o'z IPv4 manzili
+            try
             {
-                return prefixes[0] + "100";
+                foreach (IPAddress address in Dns.GetHostAddresses(Dns.GetHostName()))
+                {
+                    if (address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(address))
+                        return address.ToString();
+                }
             }
+            catch { }
             return "127.0.0.1";
         }
     }

@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using AlteDex.Models;
 using AlteDex.Services;
 using Xunit;
@@ -114,6 +116,29 @@ namespace AlteDex.Tests
             Assert.False(DeviceDiscoveryService.ParseServerBeaconMessage("OTHER_SERVER|127.0.0.1|8088|Kassa|Filial", out _, out _, out _, out _));
             Assert.False(DeviceDiscoveryService.ParseServerBeaconMessage("ALTEDEX_SERVER|127.0.0.1|8088", out _, out _, out _, out _));
             Assert.False(DeviceDiscoveryService.ParseServerBeaconMessage(null, out _, out _, out _, out _));
+        }
+
+        [Fact]
+        public void ServerBeacon_StartsAgainAfterItsPortWasBusyAndStopFreesIt()
+        {
+            int port = DeviceDiscoveryService.DiscoveryUdpPort;
+            using (new UdpClient(port))
+            {
+                DeviceDiscoveryService.StartServerBeacon(); // port band: beacon oqimi tugaydi
+                Thread.Sleep(300);
+            }
+
+            bool held = false;
+            for (int i = 0; i < 30 && !held; i++)
+            {
+                DeviceDiscoveryService.StartServerBeacon();
+                Thread.Sleep(100);
+                try { new UdpClient(port).Dispose(); } catch (SocketException) { held = true; }
+            }
+            DeviceDiscoveryService.StopServerBeacon();
+
+            Assert.True(held);
+            new UdpClient(port).Dispose();
         }
     }
 }
