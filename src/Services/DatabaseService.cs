@@ -39,7 +39,7 @@ namespace AlteDex.Services
                 if (!Directory.Exists(newDir) && Directory.Exists(legacyDir))
                 {
                     try { Directory.Move(legacyDir, newDir); }
-                    catch { /* если не удалось — создадим пустую папку ниже */ }
+                    catch { newDir = legacyDir; /* если не удалось — остаёмся в старой папке */ }
                 }
                 Directory.CreateDirectory(newDir);
                 _dbPath = Path.Combine(newDir, "depos.db");
@@ -47,7 +47,7 @@ namespace AlteDex.Services
                 string legacyDb = Path.Combine(newDir, "altedex.db");
                 if (!File.Exists(_dbPath) && File.Exists(legacyDb))
                 {
-                    try { File.Move(legacyDb, _dbPath); } catch { }
+                    try { File.Move(legacyDb, _dbPath); } catch { _dbPath = legacyDb; }
                 }
                 _connStr = $"Data Source={_dbPath};Version=3;BusyTimeout=5000;";
             }
