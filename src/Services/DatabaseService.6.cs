@@ -108,9 +108,10 @@ namespace AlteDex.Services
         public static void MarkSyncEventFailed(int id, string error)
         {
             using (SQLiteConnection conn = GetConn())
-            using (var cmd = new SQLiteCommand("UPDATE SyncQueue SET RetryCount = RetryCount + 1, Status = CASE WHEN RetryCount >= 5 THEN 'Failed' ELSE 'Pending' END WHERE Id=@id;", conn))
+            using (var cmd = new SQLiteCommand("UPDATE SyncQueue SET RetryCount = RetryCount + 1, Status = CASE WHEN RetryCount >= 5 THEN 'Failed' ELSE 'Pending' END, LastError = @err WHERE Id=@id;", conn))
             {
                 cmd.Parameters.AddWithValue("@id", id);
+                cmd.Parameters.AddWithValue("@err", error ?? "");
                 cmd.ExecuteNonQuery();
             }
         }
@@ -286,6 +287,9 @@ namespace AlteDex.Services
 
                             decimal mEp = 0;
                             try { if (reader["ModifierExtraPrice"] != DBNull.Value) mEp = Convert.ToDecimal(reader["ModifierExtraPrice"]); } catch { }
+                            // Saqlangan nom va narx (modifikatorsiz) buyurtma olingan paytdagisi: katalog keyin o'zgargan bo'lsa ham shu qoladi
+                            if (productObj.Name != pName || productObj.Price != pPrice - mEp)
+                                productObj = new Product { Id = pId, CategoryId = productObj.CategoryId, Name = pName, Price = pPrice - mEp, Unit = productObj.Unit, IsAvailable = productObj.IsAvailable };
                             
                             int gNum = 1;
                             try { if (reader["GuestNumber"] != DBNull.Value) gNum = Convert.ToInt32(reader["GuestNumber"]); } catch { }

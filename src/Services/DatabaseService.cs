@@ -156,6 +156,8 @@ namespace AlteDex.Services
             try { Exec("ALTER TABLE ActiveOrderItems ADD COLUMN WeightKg REAL NOT NULL DEFAULT 0;", conn); } catch { }
             // Category of cash movements
             try { Exec("ALTER TABLE CashMovements ADD COLUMN Category TEXT NOT NULL DEFAULT '';", conn); } catch { }
+            // Last error of a failed sync event
+            try { Exec("ALTER TABLE SyncQueue ADD COLUMN LastError TEXT NOT NULL DEFAULT '';", conn); } catch { }
             // Split payment amounts per receipt
             try { Exec("ALTER TABLE Receipts ADD COLUMN CashAmount REAL NOT NULL DEFAULT 0;", conn); } catch { }
             try { Exec("ALTER TABLE Receipts ADD COLUMN CardAmount REAL NOT NULL DEFAULT 0;", conn); } catch { }
