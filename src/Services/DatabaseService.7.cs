@@ -410,7 +410,7 @@ namespace AlteDex.Services
 
             using (var conn = GetConn())
             {
-                using (var dest = new SQLiteConnection($"Data Source={destPath};Version=3;"))
+                using (var dest = new SQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = destPath, Version = 3 }.ConnectionString))
                 {
                     dest.Open();
                     conn.BackupDatabase(dest, "main", "main", -1, null, 0);
@@ -446,7 +446,7 @@ namespace AlteDex.Services
                 // Close currently pooled connections so file is not locked
                 SQLiteConnection.ClearAllPools();
 
-                using (var source = new SQLiteConnection($"Data Source={backupFilePath};Version=3;FailIfMissing=True;"))
+                using (var source = new SQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = backupFilePath, Version = 3, FailIfMissing = true }.ConnectionString))
                 {
                     using (var currentConn = GetConn())
                     {
