@@ -155,8 +155,8 @@ namespace AlteDex.Services
                 new OrderItem { Product = p6, Quantity = 2 }
             };
 
-            decimal subtotal = 436000;
-            decimal serviceFee = 43600;
+            decimal subtotal = 438000;
+            decimal serviceFee = 43800;
             decimal discount = 20000;
             decimal payable = subtotal + serviceFee - discount;
 
