@@ -143,6 +143,7 @@ namespace AlteDex.Views.Modals
 
         private void ShowCustomerDetails(Customer c)
         {
+            if (_currentCustomer?.Id != c.Id) _bonusToSpend = 0m; // boshqa mijozga avvalgisining bonusi o'tmaydi
             _currentCustomer = c;
             CardCustomerDetails.Visibility = Visibility.Visible;
             CardNewCustomer.Visibility = Visibility.Collapsed;
@@ -232,7 +233,7 @@ namespace AlteDex.Views.Modals
             else if (purePhone.Length == 12 && purePhone.StartsWith("998")) newPhone = "+" + purePhone;
 
             // Agar izlangan qiymat telefon raqam bo'lmasa, yoki kitobdagi telefon raqamdan farq qilsa -> kartaga tegishli:
-            if (!string.IsNullOrEmpty(rawSearch) && rawSearch != newPhone && rawSearch != purePhone)
+            if (!string.IsNullOrEmpty(rawSearch) && (!newPhone.StartsWith("+") || (rawSearch != newPhone && rawSearch != purePhone)))
             {
                 cardStr = rawSearch;
             }
