@@ -134,6 +134,7 @@ namespace AlteDex.Views.Modals
             else
             {
                 _quantity = 1;
+                _freshInput = true; // 1 — o'rinbosar: keyingi raqam uning o'rniga yoziladi
                 UpdateDisplay();
             }
         }
