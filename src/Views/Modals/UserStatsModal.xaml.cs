@@ -38,8 +38,7 @@ namespace AlteDex.Views.Modals
                     if (employee.IsWaiter)
                     {
                         if (!string.IsNullOrEmpty(r.WaiterName) && 
-                            (r.WaiterName.IndexOf(employee.Name, StringComparison.OrdinalIgnoreCase) >= 0 || 
-                             employee.Name.IndexOf(r.WaiterName, StringComparison.OrdinalIgnoreCase) >= 0))
+                            string.Equals(r.WaiterName, employee.Name, StringComparison.OrdinalIgnoreCase))
                         {
                             userSales.Add(r);
                         }
@@ -47,8 +46,7 @@ namespace AlteDex.Views.Modals
                     else if (employee.IsCashier)
                     {
                         if (!string.IsNullOrEmpty(r.CashierName) && 
-                            (r.CashierName.IndexOf(employee.Name, StringComparison.OrdinalIgnoreCase) >= 0 || 
-                             employee.Name.IndexOf(r.CashierName, StringComparison.OrdinalIgnoreCase) >= 0))
+                            string.Equals(r.CashierName, employee.Name, StringComparison.OrdinalIgnoreCase))
                         {
                             userSales.Add(r);
                         }
