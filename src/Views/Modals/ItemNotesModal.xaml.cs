@@ -51,7 +51,7 @@ namespace AlteDex.Views.Modals
             {
                 TxtItemCustomNote.Text = tag;
             }
-            else if (!current.Contains(tag))
+            else if (Array.IndexOf(current.Split(new[] { ", " }, StringSplitOptions.None), tag) < 0)
             {
                 TxtItemCustomNote.Text = current + ", " + tag;
             }

@@ -44,11 +44,12 @@ namespace AlteDex.Views.Modals
 
             string currentNote = TxtCustomModifierNote.Text ?? "";
             string modName = mod.Name;
+            var noteParts = new System.Collections.Generic.List<string>(currentNote.Split(new[] { ", " }, StringSplitOptions.None));
 
-            if (currentNote.Contains(modName))
+            if (noteParts.Remove(modName))
             {
-                // Agar bosilsa, o'chirish (toggle)
-                currentNote = currentNote.Replace(modName + ", ", "").Replace(", " + modName, "").Replace(modName, "").Trim();
+                // Agar bosilsa, o'chirish (toggle): faqat aynan shu nomli bo'lak
+                currentNote = string.Join(", ", noteParts).Trim();
                 if (mod.Price > 0 && _pendingModifierItem.ModifierExtraPrice >= mod.Price)
                 {
                     _pendingModifierItem.ModifierExtraPrice -= mod.Price;
