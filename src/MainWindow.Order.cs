@@ -316,7 +316,11 @@ namespace AlteDex
 
             FreeTable(source);
 
-            _orderExtras[target.Id] = (_discount, _discountReason, _customer, _bonus); // chegirma va mijoz buyurtma bilan birga ko'chadi
+            // chegirma va mijoz buyurtma bilan birga ko'chadi; band stolning o'z chegirmasi qo'shiladi, o'z mijozi (bonusi bilan) qoladi
+            if (joining && _orderExtras.TryGetValue(target.Id, out var own))
+                _orderExtras[target.Id] = (own.Discount + _discount, own.Reason ?? _discountReason, own.Customer ?? _customer, own.Customer != null ? own.Bonus : _bonus);
+            else
+                _orderExtras[target.Id] = (_discount, _discountReason, _customer, _bonus);
             OpenOrder(target);
             CartChanged();
         }
