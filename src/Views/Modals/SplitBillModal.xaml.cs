@@ -216,7 +216,10 @@ namespace AlteDex.Views.Modals
 
             DatabaseService.LogSecurityEvent(_employeeName, _employeeRole, "SPLIT_PRECHECK_PRINT", stolNumber, "2 ta alohida pre-chek chop etildi", "Hisob bo'lingan pre-chek", _employeeName);
 
-            ShowInAppAlert(sentOk1 && sentOk2 ? "Pre-Cheklar Chop Etildi" : "Chop Etish Xabari", $"Stol {_selectedTable.Number} uchun 2 ta bo'lingan pre-chek printerga yuborildi.", "🧾", "#F0FDF4", "Tushundim");
+            if (sentOk1 && sentOk2)
+                ShowInAppAlert("Pre-Cheklar Chop Etildi", $"Stol {_selectedTable.Number} uchun 2 ta bo'lingan pre-chek printerga yuborildi.", "🧾", "#F0FDF4", "Tushundim");
+            else
+                ShowInAppAlert("Chop Etish Xabari", $"Stol {_selectedTable.Number} uchun bo'lingan pre-cheklar printerga yuborilmadi. Printerni tekshiring.", "⚠️", "#FEF3C7", "Tushundim");
         }
     }
 }
