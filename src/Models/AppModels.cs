@@ -163,8 +163,9 @@ namespace AlteDex.Models
                     {
                         if (_current == null)
                         {
-                            _current = new TenantContext();
-                            _current.LoadFromSettings();
+                            var context = new TenantContext();
+                            context.LoadFromSettings();
+                            _current = context; // boshqa oqimlar faqat to'liq yuklangan kontekstni ko'radi
                         }
                     }
                 }
