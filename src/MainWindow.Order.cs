@@ -241,7 +241,7 @@ namespace AlteDex
         {
             if (_table == null || _cart.Count == 0) return;
             string text = ReceiptFormatter.FormatPreCheck(_table.Number, _table.WaiterName, _cart, Subtotal, ServiceFee, Discount, Payable,
-                _table.GuestCount, 40, TenantContext.Current.TenantName, "", "", "", _customer);
+                _table.GuestCount, ReceiptFormatter.DefaultLineWidth, TenantContext.Current.TenantName, "", "", "", _customer);
             PrintToCashier(text);
             _table.Status = TableStatus.PreCheck;
             CartChanged();

@@ -79,7 +79,7 @@ namespace AlteDex
             return ReceiptFormatter.FormatZReport(shift.Id, shift.EmployeeName, shift.StartedAt, DateTime.Now, recs.Count,
                 recs.Sum(r => r.CashAmount), recs.Sum(r => r.CardAmount), recs.Sum(r => r.OnlineAmount), recs.Sum(r => r.ServiceFee),
                 recs.Sum(r => r.GrandTotal), 0, cashIn, cashOut, expectedCash,
-                40, TenantContext.Current.TenantName, declaredCash, diffCash);
+                ReceiptFormatter.DefaultLineWidth, TenantContext.Current.TenantName, declaredCash, diffCash);
         }
 
         private void ZReportView_XReportRequested()

@@ -54,9 +54,9 @@ namespace AlteDex.Services
 
                         string unit = (string)item.unit ?? "dona";
                         bool isAvail = item.is_available != null ? (bool)item.is_available : true;
-                        string ikpu = (string)item.ikpu_code ?? "05610001001000000";
-                        string pkg = (string)item.package_code ?? "796";
-                        decimal vat = 12m;
+                        string ikpu = (string)item.ikpu_code ?? FiscalService.DefaultIkpuCode;
+                        string pkg = (string)item.package_code ?? FiscalService.DefaultPackageCode;
+                        decimal vat = FiscalService.DefaultVatRate;
                         if (item.vat_percent != null) vat = decimal.TryParse(item.vat_percent.ToString(), out decimal parsedVat) ? parsedVat : vat;
 
                         // Avval shu nom bilan mavjudmi? - tekshiramiz

@@ -13,7 +13,7 @@ namespace AlteDex.Services
         /// <summary>
         /// QQS (12%) umumiy miqdorini hisoblaydi
         /// </summary>
-        public static decimal CalculateVatIncluded(decimal amountWithVat, decimal vatRate = 12.0m)
+        public static decimal CalculateVatIncluded(decimal amountWithVat, decimal vatRate = DefaultVatRate)
         {
             if (amountWithVat <= 0 || vatRate <= 0) return 0m;
             // QQSsiz miqdor (Net) = Amount / (1 + Rate%)
@@ -61,7 +61,7 @@ namespace AlteDex.Services
         /// <summary>
         /// Fiskal chek pastki qismini tayyorlaydi
         /// </summary>
-        public static string FormatFiscalReceiptFooter(decimal grandTotal, decimal vatAmount, string ikpuCode = "05610001001000000", string fiscalSign = "FISK-00918234", int lineWidth = 40)
+        public static string FormatFiscalReceiptFooter(decimal grandTotal, decimal vatAmount, string ikpuCode = DefaultIkpuCode, string fiscalSign = "FISK-00918234", int lineWidth = ReceiptFormatter.DefaultLineWidth)
         {
             StringBuilder sb = new StringBuilder();
             string separator = new string('-', lineWidth);

@@ -145,7 +145,7 @@ namespace AlteDex.Services
         /// <summary>
         /// Stolda o'tirgan mijozlarga oldindan hisob (Pre-Check) chiqarish
         /// </summary>
-        public static string FormatPreCheck(string tableName, string waiterName, IEnumerable<OrderItem> items, decimal subtotal, decimal serviceFee, decimal discount, decimal payableTotal, int guestCount = 1, int width = 40, string companyName = "OBTETRO RESTORAN", string headerNote = "", string wifiName = "", string wifiPassword = "", Customer customer = null)
+        public static string FormatPreCheck(string tableName, string waiterName, IEnumerable<OrderItem> items, decimal subtotal, decimal serviceFee, decimal discount, decimal payableTotal, int guestCount = 1, int width = DefaultLineWidth, string companyName = "OBTETRO RESTORAN", string headerNote = "", string wifiName = "", string wifiPassword = "", Customer customer = null)
         {
             return FormatPreCheck(tableName, waiterName, items, subtotal, serviceFee, discount, payableTotal, guestCount, width, companyName, headerNote, wifiName, wifiPassword, customer, null);
         }
@@ -293,7 +293,7 @@ namespace AlteDex.Services
         /// <summary>
         /// POS to'lov amalga oshirilgandan so'ng yakuniy yoki fiskal chek (payment didi)
         /// </summary>
-        public static string FormatPaymentReceipt(Receipt receipt, IEnumerable<ReceiptItem> items, decimal changeAmount = 0, string companyName = "OBTETRO RESTORAN", string address = "Toshkent sh., Chilonzor tumani", string phone = "+998 71 200-00-00", int width = 40, string headerNote = "", string footerNote = "", string wifiName = "", string wifiPassword = "", Customer customer = null, decimal bonusSpent = 0, decimal bonusEarned = 0)
+        public static string FormatPaymentReceipt(Receipt receipt, IEnumerable<ReceiptItem> items, decimal changeAmount = 0, string companyName = "OBTETRO RESTORAN", string address = "Toshkent sh., Chilonzor tumani", string phone = "+998 71 200-00-00", int width = DefaultLineWidth, string headerNote = "", string footerNote = "", string wifiName = "", string wifiPassword = "", Customer customer = null, decimal bonusSpent = 0, decimal bonusEarned = 0)
         {
             if (receipt == null) receipt = new Receipt();
             StringBuilder sb = new System.Text.StringBuilder();
@@ -404,7 +404,7 @@ namespace AlteDex.Services
         /// <summary>
         /// Hisobni nusxasini chiqarish (Reprint / Dublikat)
         /// </summary>
-        public static string FormatReprintReceipt(Receipt receipt, IEnumerable<ReceiptItem> items, string companyName = "OBTETRO RESTORAN", int width = 40)
+        public static string FormatReprintReceipt(Receipt receipt, IEnumerable<ReceiptItem> items, string companyName = "OBTETRO RESTORAN", int width = DefaultLineWidth)
         {
             if (receipt == null) receipt = new Receipt();
             StringBuilder sb = new System.Text.StringBuilder();
@@ -451,7 +451,7 @@ namespace AlteDex.Services
         /// <summary>
         /// Smena yopilganda ishlaydigan yakuniy Z-Hisobot (Shift Closing Report)
         /// </summary>
-        public static string FormatZReport(int shiftId, string cashierName, DateTime startedAt, DateTime closedAt, int receiptCount, decimal cashRev, decimal cardRev, decimal onlineRev, decimal serviceFee, decimal grandTotal, decimal openingCash, decimal cashIn, decimal cashOut, decimal expectedCash, int width = 40, string companyName = "OBTETRO RESTORAN", decimal declaredCash = -1, decimal diffCash = 0)
+        public static string FormatZReport(int shiftId, string cashierName, DateTime startedAt, DateTime closedAt, int receiptCount, decimal cashRev, decimal cardRev, decimal onlineRev, decimal serviceFee, decimal grandTotal, decimal openingCash, decimal cashIn, decimal cashOut, decimal expectedCash, int width = DefaultLineWidth, string companyName = "OBTETRO RESTORAN", decimal declaredCash = -1, decimal diffCash = 0)
         {
             StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendLine(FormatDivider('=', width));
@@ -506,7 +506,7 @@ namespace AlteDex.Services
         /// <summary>
         /// Void (bekor qilingan) taom uchun oshxona/bar shoshilinch ogohlantirish cheki
         /// </summary>
-        public static string FormatKitchenVoidTicket(string tableName, string waiterName, string managerName, string productName, int quantity, string reason, int width = 40, string companyName = "OBTETRO OSHXONA — BEKOR QILISH")
+        public static string FormatKitchenVoidTicket(string tableName, string waiterName, string managerName, string productName, int quantity, string reason, int width = DefaultLineWidth, string companyName = "OBTETRO OSHXONA — BEKOR QILISH")
         {
             StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendLine(FormatDivider('!', width));
@@ -530,7 +530,7 @@ namespace AlteDex.Services
             return sb.ToString();
         }
 
-        public static string FormatKitchenTicket(string tableName, string waiterName, IEnumerable<OrderItem> items, int guestCount = 1, int width = 40, string companyName = "OBTETRO OSHXONA")
+        public static string FormatKitchenTicket(string tableName, string waiterName, IEnumerable<OrderItem> items, int guestCount = 1, int width = DefaultLineWidth, string companyName = "OBTETRO OSHXONA")
         {
             return FormatKitchenTicket(tableName, waiterName, items, guestCount, width, companyName, null);
         }
@@ -638,7 +638,7 @@ namespace AlteDex.Services
         /// <summary>
         /// Chekni bekor qilish (Cancel/Refund) tugmasi bosilganda menejer tasdiqlangandan keyin chop etiladigan hujjat
         /// </summary>
-        public static string FormatCancellationReceipt(Receipt receipt, IEnumerable<ReceiptItem> items, string reason, string managerName, string companyName = "OBTETRO RESTORAN", int width = 40)
+        public static string FormatCancellationReceipt(Receipt receipt, IEnumerable<ReceiptItem> items, string reason, string managerName, string companyName = "OBTETRO RESTORAN", int width = DefaultLineWidth)
         {
             if (receipt == null) receipt = new Receipt();
             StringBuilder sb = new System.Text.StringBuilder();
@@ -683,7 +683,7 @@ namespace AlteDex.Services
         /// <summary>
         /// Kassa kassa kirimi yoki inkassatsiya amallari uchun ichki pathcheck / kassa ordeni
         /// </summary>
-        public static string FormatCashMovementReceipt(string type, decimal amount, string reason, string employeeName, int shiftId, string category = "", string companyName = "OBTETRO KASSA", int width = 40)
+        public static string FormatCashMovementReceipt(string type, decimal amount, string reason, string employeeName, int shiftId, string category = "", string companyName = "OBTETRO KASSA", int width = DefaultLineWidth)
         {
             StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendLine(FormatDivider('=', width));
@@ -713,7 +713,7 @@ namespace AlteDex.Services
         /// <summary>
         /// Mijoz to'lamay ketib qolgan taomlarni yoki nosozliklarni HISOBDAN CHIQARISH (SPISANIYE) hujjati
         /// </summary>
-        public static string FormatSpisaniyeReceipt(string tableNumber, string waiterName, string managerName, decimal totalAmount, string reason, IEnumerable<OrderItem> items, string companyName = "OBTETRO RESTORAN", int width = 40)
+        public static string FormatSpisaniyeReceipt(string tableNumber, string waiterName, string managerName, decimal totalAmount, string reason, IEnumerable<OrderItem> items, string companyName = "OBTETRO RESTORAN", int width = DefaultLineWidth)
         {
             StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendLine(FormatDivider('=', width));

@@ -131,7 +131,7 @@ namespace AlteDex.Services
                 "Ofitsiant Namuna",
                 items,
                 4,
-                t.PaperWidth == 58 ? 32 : 40,
+                t.PaperWidth == 58 ? 32 : ReceiptFormatter.DefaultLineWidth,
                 t.HeaderTitle,
                 t);
         }
@@ -178,7 +178,7 @@ namespace AlteDex.Services
                 discount,
                 payable,
                 4,
-                t.PaperWidth == 58 ? 32 : 40,
+                t.PaperWidth == 58 ? 32 : ReceiptFormatter.DefaultLineWidth,
                 t.HeaderTitle,
                 t.HeaderNote,
                 "OBTETRO_RESTORAN_WIFI",

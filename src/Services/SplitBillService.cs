@@ -105,7 +105,7 @@ namespace AlteDex.Services
         /// <summary>
         /// Oraliq pre-check printerga yuborish uchun chiroyli matn formatlaydi
         /// </summary>
-        public static string FormatSplitPreCheck(string tableName, string waiterName, int billPart, int totalParts, IEnumerable<OrderItem> items, decimal serviceFeeRate, decimal discount, int lineWidth = 40, string companyName = "OBTETRO RESTORAN")
+        public static string FormatSplitPreCheck(string tableName, string waiterName, int billPart, int totalParts, IEnumerable<OrderItem> items, decimal serviceFeeRate, decimal discount, int lineWidth = ReceiptFormatter.DefaultLineWidth, string companyName = "OBTETRO RESTORAN")
         {
             decimal subtotal = CalculateSubtotal(items);
             decimal serviceFee = CalculateServiceFee(subtotal, serviceFeeRate);

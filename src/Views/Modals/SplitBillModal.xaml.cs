@@ -206,8 +206,8 @@ namespace AlteDex.Views.Modals
             string stolNumber = _selectedTable != null ? _selectedTable.Number : "Stol";
             string waiter = _selectedTable != null ? _selectedTable.WaiterName : _employeeName;
 
-            string receiptText1 = SplitBillService.FormatSplitPreCheck(stolNumber, waiter, 1, 2, _splitBillPrimaryList, _serviceFeeRate, 0, 40, "OBTETRO RESTORAN");
-            string receiptText2 = SplitBillService.FormatSplitPreCheck(stolNumber, waiter, 2, 2, _splitBillSecondList, _serviceFeeRate, 0, 40, "OBTETRO RESTORAN");
+            string receiptText1 = SplitBillService.FormatSplitPreCheck(stolNumber, waiter, 1, 2, _splitBillPrimaryList, _serviceFeeRate, 0, ReceiptFormatter.DefaultLineWidth, "OBTETRO RESTORAN");
+            string receiptText2 = SplitBillService.FormatSplitPreCheck(stolNumber, waiter, 2, 2, _splitBillSecondList, _serviceFeeRate, 0, ReceiptFormatter.DefaultLineWidth, "OBTETRO RESTORAN");
 
             PrinterDevice defaultPos = DatabaseService.GetDefaultCashierPrinter();
 
