@@ -294,7 +294,7 @@ namespace AlteDex.Services
                     cmd.Parameters.AddWithValue("@cashback", (double)c.CashbackPercent);
                     cmd.Parameters.AddWithValue("@spent", (double)c.TotalSpent);
                     cmd.Parameters.AddWithValue("@visits", c.VisitsCount);
-                    cmd.Parameters.AddWithValue("@lastVisit", c.LastVisit.HasValue ? (object)c.LastVisit.Value.ToString("yyyy-MM-dd HH:mm:ss") : DBNull.Value);
+                    cmd.Parameters.AddWithValue("@lastVisit", c.LastVisit.HasValue ? c.LastVisit.Value.ToString("yyyy-MM-dd HH:mm:ss") : DBNull.Value);
                     cmd.Parameters.AddWithValue("@notes", c.Notes ?? "");
                     cmd.Parameters.AddWithValue("@blocked", c.IsBlocked ? 1 : 0);
                     cmd.Parameters.AddWithValue("@created", c.CreatedAt.ToString("yyyy-MM-dd HH:mm:ss"));
@@ -369,7 +369,7 @@ namespace AlteDex.Services
                                 INSERT INTO CustomerBonusTransactions (CustomerId, ReceiptId, Amount, Type, BalanceAfter, CashierName, Notes, CreatedAt)
                                 VALUES (@cid, @rid, @amt, @type, @balAfter, @cashier, @notes, @created)";
                             cmd.Parameters.AddWithValue("@cid", customerId);
-                            cmd.Parameters.AddWithValue("@rid", receiptId.HasValue ? (object)receiptId.Value : DBNull.Value);
+                            cmd.Parameters.AddWithValue("@rid", receiptId.HasValue ? receiptId.Value : DBNull.Value);
                             cmd.Parameters.AddWithValue("@amt", (double)amount);
                             cmd.Parameters.AddWithValue("@type", type ?? "BONUS");
                             cmd.Parameters.AddWithValue("@balAfter", (double)newBal);
@@ -425,7 +425,7 @@ namespace AlteDex.Services
                             {
                                 Id = Convert.ToInt32(reader["Id"]),
                                 CustomerId = Convert.ToInt32(reader["CustomerId"]),
-                                ReceiptId = reader["ReceiptId"] == DBNull.Value ? (int?)null : Convert.ToInt32(reader["ReceiptId"]),
+                                ReceiptId = reader["ReceiptId"] == DBNull.Value ? null : Convert.ToInt32(reader["ReceiptId"]),
                                 Amount = Convert.ToDecimal(reader["Amount"]),
                                 Type = reader["Type"] != DBNull.Value ? reader["Type"].ToString() : "",
                                 BalanceAfter = Convert.ToDecimal(reader["BalanceAfter"]),

@@ -297,7 +297,7 @@ namespace AlteDex.Services
                     EmployeeId = r.GetInt32(r.GetOrdinal("EmployeeId")),
                     EmployeeName = r.GetString(r.GetOrdinal("EmployeeName")),
                     StartedAt = DateTime.Parse(r.GetString(r.GetOrdinal("StartedAt"))),
-                    ClosedAt = r["ClosedAt"] != DBNull.Value && !string.IsNullOrEmpty(r["ClosedAt"].ToString()) ? DateTime.Parse(r["ClosedAt"].ToString()) : (DateTime?)null,
+                    ClosedAt = r["ClosedAt"] != DBNull.Value && !string.IsNullOrEmpty(r["ClosedAt"].ToString()) ? DateTime.Parse(r["ClosedAt"].ToString()) : null,
                     Status = r.GetString(r.GetOrdinal("Status"))
                 };
             }

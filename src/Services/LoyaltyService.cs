@@ -102,7 +102,7 @@ namespace AlteDex.Services
                 return 0;
 
             var s = GetLoyaltySettings();
-            decimal pctLimit = s.MaxBonusPaymentPercent > 0 ? (decimal)s.MaxBonusPaymentPercent / 100m : 1.0m;
+            decimal pctLimit = s.MaxBonusPaymentPercent > 0 ? s.MaxBonusPaymentPercent / 100m : 1.0m;
 
             // maksimal ruxsat berilgan bonus summasi
             decimal maxBonusToApply = Math.Round(orderPayable * pctLimit, 0);
