@@ -16,7 +16,7 @@ namespace AlteDex.Services
         #region Dynamic Payment Methods Management
 
         /// <summary>To'lov turini qo'shish yoki yangilash</summary>
-        public static bool SavePaymentMethod(AlteDex.Models.PaymentMethodItem item)
+        public static bool SavePaymentMethod(PaymentMethodItem item)
         {
             if (item == null || string.IsNullOrEmpty(item.Name)) return false;
             using var conn = GetConn();
@@ -313,7 +313,7 @@ namespace AlteDex.Services
 
             try
             {
-                string payload = Newtonsoft.Json.JsonConvert.SerializeObject(new {
+                string payload = JsonConvert.SerializeObject(new {
                     Id = c.Id, Name = c.Name, Phone = c.Phone, CardNumber = c.CardNumber,
                     BonusBalance = c.BonusBalance, CashbackPercent = c.CashbackPercent,
                     TotalSpent = c.TotalSpent, VisitsCount = c.VisitsCount,
@@ -381,7 +381,7 @@ namespace AlteDex.Services
 
                         try
                         {
-                            string p = Newtonsoft.Json.JsonConvert.SerializeObject(new {
+                            string p = JsonConvert.SerializeObject(new {
                                 CustomerId = customerId, ReceiptId = receiptId, Amount = amount, Type = type,
                                 BalanceAfter = newBal, CashierName = cashier, Notes = notes,
                                 CreatedAt = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
@@ -484,7 +484,7 @@ namespace AlteDex.Services
 
             try
             {
-                string p = Newtonsoft.Json.JsonConvert.SerializeObject(new { CustomerId = customerId, CardNumber = cardNumber, UpdatedAt = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
+                string p = JsonConvert.SerializeObject(new { CustomerId = customerId, CardNumber = cardNumber, UpdatedAt = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
                 EnqueueSyncEvent("CustomerCardAssigned", p, null);
             }
             catch { }

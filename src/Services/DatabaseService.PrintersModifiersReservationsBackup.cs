@@ -383,10 +383,10 @@ namespace AlteDex.Services
         public static string GetBackupFolderPath()
         {
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string backupFolder = System.IO.Path.Combine(appData, "DEPOS", "Backups");
-            if (!System.IO.Directory.Exists(backupFolder))
+            string backupFolder = Path.Combine(appData, "DEPOS", "Backups");
+            if (!Directory.Exists(backupFolder))
             {
-                System.IO.Directory.CreateDirectory(backupFolder);
+                Directory.CreateDirectory(backupFolder);
             }
             return backupFolder;
         }
@@ -399,13 +399,13 @@ namespace AlteDex.Services
         {
             string backupFolder = GetBackupFolderPath();
             string timestamp = DateTime.Now.ToString("yyyyMMdd_HHmmss");
-            string destPath = !string.IsNullOrEmpty(customDestPath) ? customDestPath : System.IO.Path.Combine(backupFolder, $"depos_backup_{timestamp}.db");
+            string destPath = !string.IsNullOrEmpty(customDestPath) ? customDestPath : Path.Combine(backupFolder, $"depos_backup_{timestamp}.db");
 
             // Ensure the target directory exists (if custom path from dialog)
-            string dir = System.IO.Path.GetDirectoryName(destPath);
-            if (!string.IsNullOrEmpty(dir) && !System.IO.Directory.Exists(dir))
+            string dir = Path.GetDirectoryName(destPath);
+            if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
             {
-                System.IO.Directory.CreateDirectory(dir);
+                Directory.CreateDirectory(dir);
             }
 
             using (var conn = GetConn())
@@ -423,10 +423,10 @@ namespace AlteDex.Services
                 string ext = GetSetting("ExternalBackupFolder", "");
                 if (!string.IsNullOrEmpty(ext))
                 {
-                    if (!System.IO.Directory.Exists(ext)) System.IO.Directory.CreateDirectory(ext);
-                    string fname = System.IO.Path.GetFileName(destPath);
-                    string extPath = System.IO.Path.Combine(ext, fname);
-                    System.IO.File.Copy(destPath, extPath, true);
+                    if (!Directory.Exists(ext)) Directory.CreateDirectory(ext);
+                    string fname = Path.GetFileName(destPath);
+                    string extPath = Path.Combine(ext, fname);
+                    File.Copy(destPath, extPath, true);
                 }
             }
             catch { }
@@ -439,7 +439,7 @@ namespace AlteDex.Services
         /// </summary>
         public static bool RestoreDatabase(string backupFilePath)
         {
-            if (string.IsNullOrEmpty(backupFilePath) || !System.IO.File.Exists(backupFilePath)) return false;
+            if (string.IsNullOrEmpty(backupFilePath) || !File.Exists(backupFilePath)) return false;
 
             try
             {
@@ -473,11 +473,11 @@ namespace AlteDex.Services
 
             // 1. Scan local AppData backups
             string localFolder = GetBackupFolderPath();
-            if (System.IO.Directory.Exists(localFolder))
+            if (Directory.Exists(localFolder))
             {
                 try
                 {
-                    var dirInfo = new System.IO.DirectoryInfo(localFolder);
+                    var dirInfo = new DirectoryInfo(localFolder);
                     var files = dirInfo.GetFiles("depos_backup_*.db").OrderByDescending(f => f.CreationTime).ToList();
                     foreach (var f in files)
                     {
@@ -500,9 +500,9 @@ namespace AlteDex.Services
             try
             {
                 string ext = GetSetting("ExternalBackupFolder", "");
-                if (!string.IsNullOrEmpty(ext) && System.IO.Directory.Exists(ext))
+                if (!string.IsNullOrEmpty(ext) && Directory.Exists(ext))
                 {
-                    var extDirInfo = new System.IO.DirectoryInfo(ext);
+                    var extDirInfo = new DirectoryInfo(ext);
                     var extFiles = extDirInfo.GetFiles("depos_backup_*.db").OrderByDescending(f => f.CreationTime).ToList();
                     foreach (var f in extFiles)
                     {
@@ -532,7 +532,7 @@ namespace AlteDex.Services
             if (string.IsNullOrEmpty(dbPathOrUnc)) return false;
             try
             {
-                if (!System.IO.File.Exists(dbPathOrUnc)) return false;
+                if (!File.Exists(dbPathOrUnc)) return false;
 
                 using (var conn = new SQLiteConnection($"Data Source={dbPathOrUnc};Version=3;FailIfMissing=True;"))
                 {

@@ -20,7 +20,7 @@ namespace AlteDex.Services
                 try
                 {
                     // Kategoriyalar lug'ati
-                    var catMap = new System.Collections.Generic.Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+                    var catMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
                     using (var cmdCat = new SQLiteCommand("SELECT Id, Name FROM Categories;", conn, tx))
                     using (var r = cmdCat.ExecuteReader())
                         while (r.Read())

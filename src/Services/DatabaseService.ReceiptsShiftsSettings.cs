@@ -11,7 +11,7 @@ namespace AlteDex.Services
 
     public static partial class DatabaseService
     {
-        public static void SaveReceipt(Receipt rec, int shiftId, System.Collections.Generic.IEnumerable<AlteDex.Models.OrderItem> items = null)
+        public static void SaveReceipt(Receipt rec, int shiftId, IEnumerable<OrderItem> items = null)
         {
             using var c = GetConn();
             using var tx = c.BeginTransaction();
@@ -66,14 +66,14 @@ namespace AlteDex.Services
                     }
                 }
 
-                string payload = string.Format(System.Globalization.CultureInfo.InvariantCulture, 
+                string payload = string.Format(CultureInfo.InvariantCulture, 
                     "{{\"receipt_id\":{0},\"receipt_number\":\"{1}\",\"table_number\":\"{2}\",\"waiter\":\"{3}\",\"cashier\":\"{4}\",\"payment_method\":\"{5}\",\"subtotal\":{6},\"service_fee\":{7},\"grand_total\":{8},\"discount\":{9},\"created_at\":\"{10}\"}}", 
                     recId, 
-                    AlteDex.Services.SecurityService.EscapeJson(rec.ReceiptNumber), 
-                    AlteDex.Services.SecurityService.EscapeJson(rec.TableNumber), 
-                    AlteDex.Services.SecurityService.EscapeJson(rec.WaiterName ?? ""), 
-                    AlteDex.Services.SecurityService.EscapeJson(rec.CashierName ?? ""), 
-                    AlteDex.Services.SecurityService.EscapeJson(rec.PaymentMethod), 
+                    SecurityService.EscapeJson(rec.ReceiptNumber), 
+                    SecurityService.EscapeJson(rec.TableNumber), 
+                    SecurityService.EscapeJson(rec.WaiterName ?? ""), 
+                    SecurityService.EscapeJson(rec.CashierName ?? ""), 
+                    SecurityService.EscapeJson(rec.PaymentMethod), 
                     rec.Subtotal, 
                     rec.ServiceFee, 
                     rec.GrandTotal, 
@@ -153,11 +153,11 @@ namespace AlteDex.Services
 
         public static List<Receipt> GetTodayReceipts()
         {
-            AlteDex.Services.ShiftManager.GetCurrentBusinessDayRange(out DateTime start, out DateTime end);
+            ShiftManager.GetCurrentBusinessDayRange(out DateTime start, out DateTime end);
             return GetBusinessDayReceipts(start, end);
         }
 
-        private static bool HasColumn(System.Data.SQLite.SQLiteDataReader r, string columnName)
+        private static bool HasColumn(SQLiteDataReader r, string columnName)
         {
             for (int i = 0; i < r.FieldCount; i++)
             {
@@ -173,7 +173,7 @@ namespace AlteDex.Services
             using var tx = c.BeginTransaction();
             try
             {
-                using var cmd = new System.Data.SQLite.SQLiteCommand(@"
+                using var cmd = new SQLiteCommand(@"
                         UPDATE Receipts 
                         SET Status = 'Bekor qilingan', 
                             CancelReason = @cr, 
@@ -190,11 +190,11 @@ namespace AlteDex.Services
                     return false;
                 }
 
-                string payload = string.Format(System.Globalization.CultureInfo.InvariantCulture, 
+                string payload = string.Format(CultureInfo.InvariantCulture, 
                     "{{\"receipt_id\":{0},\"reason\":\"{1}\",\"cancelled_by\":\"{2}\",\"cancelled_at\":\"{3}\"}}", 
                     receiptId, 
-                    AlteDex.Services.SecurityService.EscapeJson(reason ?? ""), 
-                    AlteDex.Services.SecurityService.EscapeJson(managerName ?? ""), 
+                    SecurityService.EscapeJson(reason ?? ""), 
+                    SecurityService.EscapeJson(managerName ?? ""), 
                     DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
                 EnqueueSyncEvent("OrderCancelled", payload, tx);

@@ -157,9 +157,9 @@ namespace AlteDex.Services
         // ============================================================
         // EMPLOYEES
         // ============================================================
-        public static List<AlteDex.Models.Employee> GetAllEmployees()
+        public static List<Employee> GetAllEmployees()
         {
-            var list = new List<AlteDex.Models.Employee>();
+            var list = new List<Employee>();
             using var conn = GetConn();
             using var cmd = new SQLiteCommand("SELECT * FROM Employees WHERE IsActive=1 ORDER BY RoleType DESC, Name;", conn);
             using var r = cmd.ExecuteReader();
@@ -168,7 +168,7 @@ namespace AlteDex.Services
             while (r.Read())
             {
                 string salt = (saltOrd >= 0 && !r.IsDBNull(saltOrd)) ? r.GetString(saltOrd) : "";
-                list.Add(new AlteDex.Models.Employee
+                list.Add(new Employee
                 {
                     Id = r.GetInt32(r.GetOrdinal("Id")),
                     Name = r.GetString(r.GetOrdinal("Name")),
@@ -182,7 +182,7 @@ namespace AlteDex.Services
             return list;
         }
 
-        public static void SaveEmployee(AlteDex.Models.Employee emp)
+        public static void SaveEmployee(Employee emp)
         {
             // Защита PIN: если передан legacy-формат или нет соли — пересоздаём хеш,
             // чтобы вход по PIN работал даже после изменений.
@@ -250,7 +250,7 @@ namespace AlteDex.Services
         /// <summary>
         /// Возвращает сотрудника по PIN, либо null.
         /// </summary>
-        public static AlteDex.Models.Employee FindEmployeeByPin(string pin)
+        public static Employee FindEmployeeByPin(string pin)
         {
             if (string.IsNullOrEmpty(pin)) return null;
             var employees = GetAllEmployees();

@@ -90,7 +90,7 @@ namespace AlteDex.Services
             else
             {
                 // Nom juda uzun - uni yuqori qatorga tushirish
-                StringBuilder sb = new System.Text.StringBuilder();
+                StringBuilder sb = new StringBuilder();
                 sb.AppendLine(name);
                 
                 string fullLine = $"{qty} x {price:N0} = {total:N0}";
@@ -160,7 +160,7 @@ namespace AlteDex.Services
                 try { template = ReceiptTemplateService.GetPreCheckTemplate(); } catch { template = ReceiptTemplateSettings.CreateDefaultPreCheck(); }
             }
 
-            StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.AppendLine(FormatDivider('=', width));
             
             // 1. Shapka / HeaderTitle
@@ -296,7 +296,7 @@ namespace AlteDex.Services
         public static string FormatPaymentReceipt(Receipt receipt, IEnumerable<ReceiptItem> items, decimal changeAmount = 0, string companyName = "OBTETRO RESTORAN", string address = "Toshkent sh., Chilonzor tumani", string phone = "+998 71 200-00-00", int width = DefaultLineWidth, string headerNote = "", string footerNote = "", string wifiName = "", string wifiPassword = "", Customer customer = null, decimal bonusSpent = 0, decimal bonusEarned = 0)
         {
             if (receipt == null) receipt = new Receipt();
-            StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.AppendLine(FormatDivider('=', width));
             sb.AppendLine(CenterText(companyName, width));
             if (!string.IsNullOrEmpty(headerNote))
@@ -407,7 +407,7 @@ namespace AlteDex.Services
         public static string FormatReprintReceipt(Receipt receipt, IEnumerable<ReceiptItem> items, string companyName = "OBTETRO RESTORAN", int width = DefaultLineWidth)
         {
             if (receipt == null) receipt = new Receipt();
-            StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.AppendLine(FormatDivider('=', width));
             sb.AppendLine(CenterText(companyName, width));
             sb.AppendLine(CenterText("*** NUSXA / DUBLIKAT ***", width));
@@ -453,7 +453,7 @@ namespace AlteDex.Services
         /// </summary>
         public static string FormatZReport(int shiftId, string cashierName, DateTime startedAt, DateTime closedAt, int receiptCount, decimal cashRev, decimal cardRev, decimal onlineRev, decimal serviceFee, decimal grandTotal, decimal openingCash, decimal cashIn, decimal cashOut, decimal expectedCash, int width = DefaultLineWidth, string companyName = "OBTETRO RESTORAN", decimal declaredCash = -1, decimal diffCash = 0)
         {
-            StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.AppendLine(FormatDivider('=', width));
             sb.AppendLine(CenterText(companyName, width));
             sb.AppendLine(CenterText("KASSA SMENA Z-HISOBOTI", width));
@@ -508,7 +508,7 @@ namespace AlteDex.Services
         /// </summary>
         public static string FormatKitchenVoidTicket(string tableName, string waiterName, string managerName, string productName, int quantity, string reason, int width = DefaultLineWidth, string companyName = "OBTETRO OSHXONA — BEKOR QILISH")
         {
-            StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.AppendLine(FormatDivider('!', width));
             sb.AppendLine(CenterText(companyName, width));
             sb.AppendLine(CenterText("!!! TAOM BEKOR QILINDI (VOID) !!!", width));
@@ -545,7 +545,7 @@ namespace AlteDex.Services
                 try { template = ReceiptTemplateService.GetKitchenTemplate(); } catch { template = ReceiptTemplateSettings.CreateDefaultKitchen(); }
             }
 
-            StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             
             string currentCompanyName = (!string.IsNullOrEmpty(companyName) && companyName != ("OBTETRO OSHXONA")) ? companyName : (!string.IsNullOrEmpty(template.HeaderTitle) ? template.HeaderTitle : "OBTETRO OSHXONA");
             
@@ -641,7 +641,7 @@ namespace AlteDex.Services
         public static string FormatCancellationReceipt(Receipt receipt, IEnumerable<ReceiptItem> items, string reason, string managerName, string companyName = "OBTETRO RESTORAN", int width = DefaultLineWidth)
         {
             if (receipt == null) receipt = new Receipt();
-            StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.AppendLine(FormatDivider('=', width));
             sb.AppendLine(CenterText(companyName, width));
             sb.AppendLine(CenterText("*** CHEK BEKOR QILINDI ***", width));
@@ -685,7 +685,7 @@ namespace AlteDex.Services
         /// </summary>
         public static string FormatCashMovementReceipt(string type, decimal amount, string reason, string employeeName, int shiftId, string category = "", string companyName = "OBTETRO KASSA", int width = DefaultLineWidth)
         {
-            StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.AppendLine(FormatDivider('=', width));
             sb.AppendLine(CenterText(companyName, width));
             string typeTitle = type == "Kirim" ? "KASSA KIRIM ORDERI" : "KASSA CHIQIM (INKASSATSIYA)";
@@ -715,7 +715,7 @@ namespace AlteDex.Services
         /// </summary>
         public static string FormatSpisaniyeReceipt(string tableNumber, string waiterName, string managerName, decimal totalAmount, string reason, IEnumerable<OrderItem> items, string companyName = "OBTETRO RESTORAN", int width = DefaultLineWidth)
         {
-            StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.AppendLine(FormatDivider('=', width));
             sb.AppendLine(CenterText(companyName, width));
             sb.AppendLine(CenterText("HISOBDAN CHIQARISH / ZIYON AKTI", width));

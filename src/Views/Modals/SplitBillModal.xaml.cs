@@ -20,7 +20,7 @@ namespace AlteDex.Views.Modals
         private void ShowInAppAlert(string title, string message, string icon = "ℹ️", string iconBg = "#F0FAF9", string btnText = "Tushundim")
         {
             if (ShowAlert != null) ShowAlert(title, message, icon, iconBg, btnText);
-            else System.Windows.MessageBox.Show(message, title);
+            else MessageBox.Show(message, title);
         }
 
 
