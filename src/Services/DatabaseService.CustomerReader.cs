@@ -1,7 +1,6 @@
 using System;
 using System.Data.SQLite;
 using AlteDex.Models;
-using Newtonsoft.Json;
 
 namespace AlteDex.Services
 {

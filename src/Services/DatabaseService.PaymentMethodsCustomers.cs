@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Windows;
 using Microsoft.Win32;
 using AlteDex.Models;
 using Newtonsoft.Json;

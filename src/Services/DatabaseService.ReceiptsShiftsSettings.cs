@@ -3,10 +3,8 @@ namespace AlteDex.Services
     using System;
     using System.Collections.Generic;
     using System.Globalization;
-    using System.Text;
     using System.Data.SQLite;
     using AlteDex.Models;
-    using Newtonsoft.Json;
     using Microsoft.Win32;
 
     public static partial class DatabaseService

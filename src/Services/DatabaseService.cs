@@ -1,10 +1,8 @@
 using System.IO;
-using System.Security.Cryptography;
 using System.Text;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;           // NuGet: System.Data.SQLite.Core
-using AlteDex.Models;
 
 namespace AlteDex.Services
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using AlteDex.Models;
 using System.Data.SQLite;
 using Newtonsoft.Json;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using AlteDex.Models;
 using AlteDex.Services;
-using AlteDex.Views.Modals;
 
 namespace AlteDex.Views.Modals
 {
