@@ -271,15 +271,15 @@ namespace AlteDex.Services
             using var conn = GetConn();
             using var cmd = new SQLiteCommand("SELECT * FROM Categories ORDER BY SortOrder, Id;", conn);
             using var r = cmd.ExecuteReader();
-            int printerIdOrdCache = -1;
-            try { printerIdOrdCache = r.GetOrdinal("PrinterId"); } catch { }
+            int printerIdOrd = -1;
+            try { printerIdOrd = r.GetOrdinal("PrinterId"); } catch { }
             while (r.Read()) list.Add(new Category
             {
                 Id = r.GetInt32(r.GetOrdinal("Id")),
                 Name = r.GetString(r.GetOrdinal("Name")),
                 Color = r.GetString(r.GetOrdinal("Color")),
-                PrinterId = (printerIdOrdCache >= 0 && !r.IsDBNull(printerIdOrdCache))
-                            ? r.GetInt32(printerIdOrdCache) : 0
+                PrinterId = (printerIdOrd >= 0 && !r.IsDBNull(printerIdOrd))
+                            ? r.GetInt32(printerIdOrd) : 0
             });
             return list;
         }
@@ -299,21 +299,21 @@ namespace AlteDex.Services
                 LEFT JOIN Printers p ON c.PrinterId = p.Id
                 ORDER BY c.SortOrder, c.Id;", conn);
             using var r = cmd.ExecuteReader();
-            int printerIdOrdAdmin = -1, productOrdAdmin = -1, printerNameOrdAdmin = -1;
-            try { printerIdOrdAdmin = r.GetOrdinal("PrinterId"); } catch { }
-            try { productOrdAdmin = r.GetOrdinal("ProductCount"); } catch { }
-            try { printerNameOrdAdmin = r.GetOrdinal("PrinterName"); } catch { }
+            int printerIdOrd = -1, productCountOrd = -1, printerNameOrd = -1;
+            try { printerIdOrd = r.GetOrdinal("PrinterId"); } catch { }
+            try { productCountOrd = r.GetOrdinal("ProductCount"); } catch { }
+            try { printerNameOrd = r.GetOrdinal("PrinterName"); } catch { }
             while (r.Read()) list.Add(new Category
             {
                 Id = r.GetInt32(r.GetOrdinal("Id")),
                 Name = r.GetString(r.GetOrdinal("Name")),
                 Color = r.GetString(r.GetOrdinal("Color")),
-                PrinterId = (printerIdOrdAdmin >= 0 && !r.IsDBNull(printerIdOrdAdmin))
-                            ? r.GetInt32(printerIdOrdAdmin) : 0,
-                ProductCount = (productOrdAdmin >= 0 && !r.IsDBNull(productOrdAdmin))
-                               ? Convert.ToInt32(r.GetValue(productOrdAdmin)) : 0,
-                PrinterName = (printerNameOrdAdmin >= 0 && !r.IsDBNull(printerNameOrdAdmin))
-                                ? r.GetString(printerNameOrdAdmin) : ""
+                PrinterId = (printerIdOrd >= 0 && !r.IsDBNull(printerIdOrd))
+                            ? r.GetInt32(printerIdOrd) : 0,
+                ProductCount = (productCountOrd >= 0 && !r.IsDBNull(productCountOrd))
+                               ? Convert.ToInt32(r.GetValue(productCountOrd)) : 0,
+                PrinterName = (printerNameOrd >= 0 && !r.IsDBNull(printerNameOrd))
+                                ? r.GetString(printerNameOrd) : ""
             });
             return list;
         }

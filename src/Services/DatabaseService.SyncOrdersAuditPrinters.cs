@@ -285,17 +285,17 @@ namespace AlteDex.Services
                                 productObj = new Product { Id = pId, Name = pName, Price = pPrice, Unit = "pors", IsAvailable = true };
                             }
 
-                            decimal mEp = 0;
-                            try { if (reader["ModifierExtraPrice"] != DBNull.Value) mEp = Convert.ToDecimal(reader["ModifierExtraPrice"]); } catch { }
+                            decimal modifierExtraPrice = 0;
+                            try { if (reader["ModifierExtraPrice"] != DBNull.Value) modifierExtraPrice = Convert.ToDecimal(reader["ModifierExtraPrice"]); } catch { }
                             // Saqlangan nom va narx (modifikatorsiz) buyurtma olingan paytdagisi: katalog keyin o'zgargan bo'lsa ham shu qoladi
-                            if (productObj.Name != pName || productObj.Price != pPrice - mEp)
-                                productObj = new Product { Id = pId, CategoryId = productObj.CategoryId, Name = pName, Price = pPrice - mEp, Unit = productObj.Unit, IsAvailable = productObj.IsAvailable };
+                            if (productObj.Name != pName || productObj.Price != pPrice - modifierExtraPrice)
+                                productObj = new Product { Id = pId, CategoryId = productObj.CategoryId, Name = pName, Price = pPrice - modifierExtraPrice, Unit = productObj.Unit, IsAvailable = productObj.IsAvailable };
                             
-                            int gNum = 1;
-                            try { if (reader["GuestNumber"] != DBNull.Value) gNum = Convert.ToInt32(reader["GuestNumber"]); } catch { }
+                            int guestNumber = 1;
+                            try { if (reader["GuestNumber"] != DBNull.Value) guestNumber = Convert.ToInt32(reader["GuestNumber"]); } catch { }
 
-                            decimal wKg = 0;
-                            try { if (reader["WeightKg"] != DBNull.Value) wKg = Convert.ToDecimal(reader["WeightKg"]); } catch { }
+                            decimal weightKg = 0;
+                            try { if (reader["WeightKg"] != DBNull.Value) weightKg = Convert.ToDecimal(reader["WeightKg"]); } catch { }
 
                             var oi = new OrderItem
                             {
@@ -303,9 +303,9 @@ namespace AlteDex.Services
                                 Quantity = qty,
                                 Notes = notes,
                                 IsSentToKitchen = isSent,
-                                ModifierExtraPrice = mEp,
-                                GuestNumber = gNum,
-                                WeightKg = wKg
+                                ModifierExtraPrice = modifierExtraPrice,
+                                GuestNumber = guestNumber,
+                                WeightKg = weightKg
                             };
                             t.CartItems.Add(oi);
                         }

@@ -29,9 +29,9 @@ namespace AlteDex.Services
             if (string.IsNullOrEmpty(qrData)) return new byte[0];
 
             byte[] dataBytes = Encoding.UTF8.GetBytes(qrData);
-            int pL = dataBytes.Length + 3;
-            byte pLL = (byte)(pL % 256);
-            byte pH = (byte)(pL / 256);
+            int storeLength = dataBytes.Length + 3;
+            byte pL = (byte)(storeLength % 256);
+            byte pH = (byte)(storeLength / 256);
 
             List<byte> buffer = new List<byte>();
             buffer.Add(0x1B); buffer.Add(0x61); buffer.Add(0x01); // Center alignment
@@ -47,7 +47,7 @@ namespace AlteDex.Services
             buffer.AddRange(new byte[] { 0x1D, 0x28, 0x6B, 0x03, 0x00, 0x31, 0x45, 0x31 });
 
             // 4. Store data
-            buffer.AddRange(new byte[] { 0x1D, 0x28, 0x6B, pLL, pH, 0x31, 0x50, 0x30 });
+            buffer.AddRange(new byte[] { 0x1D, 0x28, 0x6B, pL, pH, 0x31, 0x50, 0x30 });
             buffer.AddRange(dataBytes);
 
             // 5. Print stored QR code

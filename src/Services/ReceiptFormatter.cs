@@ -78,8 +78,8 @@ namespace AlteDex.Services
             string qtyPriceText = $"{qty}x{price:N0}";
             string totalText = $"{total:N0}";
 
-            int pt = qtyPriceText.Length + 1 + totalText.Length;
-            int maxNameLen = width - pt - 1;
+            int amountsWidth = qtyPriceText.Length + 1 + totalText.Length;
+            int maxNameLen = width - amountsWidth - 1;
 
             if (name.Length <= maxNameLen)
             {
@@ -122,8 +122,8 @@ namespace AlteDex.Services
             }
 
             string totalText = $"{it.Total:N0}";
-            int pt = qtyPriceText.Length + 1 + totalText.Length;
-            int maxNameLen = width - pt - 1;
+            int amountsWidth = qtyPriceText.Length + 1 + totalText.Length;
+            int maxNameLen = width - amountsWidth - 1;
 
             if (name.Length <= maxNameLen)
             {
