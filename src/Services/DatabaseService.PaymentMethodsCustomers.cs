@@ -568,9 +568,7 @@ namespace AlteDex.Services
         {
             if (customerId <= 0) return;
 
-            string level;
-            decimal newCashbackPercent;
-            LoyaltyService.DetermineCustomerTier(totalSpent, out level, out newCashbackPercent);
+            LoyaltyService.DetermineCustomerTier(totalSpent, out _, out decimal newCashbackPercent);
 
             EnsureCustomerTables();
             using (var conn = GetConn())

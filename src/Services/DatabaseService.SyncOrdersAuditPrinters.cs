@@ -240,8 +240,7 @@ namespace AlteDex.Services
                         if (mapTables.ContainsKey(tableId))
                         {
                             var t = mapTables[tableId];
-                            int rawStatus = Convert.ToInt32(reader["Status"]);
-                            t.Status = (TableStatus)rawStatus;
+                            t.Status = (TableStatus)Convert.ToInt32(reader["Status"]);
                             t.WaiterName = reader["WaiterName"] != DBNull.Value ? reader["WaiterName"].ToString() : "";
                             t.GuestCount = reader["GuestCount"] != DBNull.Value ? Convert.ToInt32(reader["GuestCount"]) : 1;
                             t.TotalAmount = Convert.ToDecimal(reader["TotalAmount"]);

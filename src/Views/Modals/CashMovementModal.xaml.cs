@@ -65,9 +65,8 @@ namespace AlteDex.Views.Modals
 
             _selectedCategory = categories[0];
 
-            foreach (string cat in categories)
+            foreach (string catName in categories)
             {
-                string catName = cat;
                 Button btn = new Button();
                 btn.Content = catName;
                 btn.Margin = new Thickness(0, 0, 6, 6);
