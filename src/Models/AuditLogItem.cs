@@ -3,7 +3,7 @@ using System;
 namespace AlteDex.Models
 {
     /// <summary>
-    /// EMPLOYEE_SECURITY.md — Tizim xatoliklari va xavfsizligi tarixi (AuditLog) ekranlari uchun element ob'ekti.
+    /// Tizim xatoliklari va xavfsizligi tarixi (AuditLog) ekranlari uchun element ob'ekti.
     /// </summary>
     public class AuditLogItem
     {

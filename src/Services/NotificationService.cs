@@ -6,7 +6,7 @@ using AlteDex.Models;
 namespace AlteDex.Services
 {
     /// <summary>
-    /// KITCHEN_TRACKING.md oqimi — Ofitsiant, Shef va Administrator bildirishnomalarini
+    /// Ofitsiant, Shef va Administrator bildirishnomalarini
     /// boshqaruvchi markazlashgan, thread-safe xizmat modeli.
     /// </summary>
     public static class NotificationService

@@ -53,7 +53,7 @@ namespace AlteDex.Views.Modals
         }
 
         // ==========================================
-        // ╔╕ SON O'ZGARTIRISH TUGMALARI
+        // SON O'ZGARTIRISH TUGMALARI
         // ==========================================
 
         private void BtnMinus_Click(object sender, RoutedEventArgs e)

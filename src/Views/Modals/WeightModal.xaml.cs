@@ -103,7 +103,7 @@ namespace AlteDex.Views.Modals
         }
 
         // ==========================================
-        // TEZKONG KG O'ZGARTIRISH TUGMALARI
+        // TEZKOR KG O'ZGARTIRISH TUGMALARI
         // ==========================================
         private void BtnPreset_Click(object sender, RoutedEventArgs e)
         {
