@@ -14,7 +14,7 @@ namespace AlteDex.Models
         public decimal TotalOnline { get; set; }
         public decimal TotalServiceFee { get; set; }
         public int TotalReceipts { get; set; }
-        public string Status { get; set; }  // "Open" or "Closed"
+        public string Status { get; set; }  // "Ochiq" yoki "Yopilgan"
 
         public decimal GrandTotal => TotalCash + TotalCard + TotalOnline;
         public string FormattedStart => StartedAt.ToString("dd.MM.yyyy HH:mm");
