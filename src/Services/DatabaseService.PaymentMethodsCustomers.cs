@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Text.RegularExpressions;
-using Microsoft.Win32;
 using AlteDex.Models;
 using Newtonsoft.Json;
 using System.Data.SQLite;

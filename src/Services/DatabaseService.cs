@@ -1,5 +1,4 @@
 using System.IO;
-using System.Text;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;           // NuGet: System.Data.SQLite.Core

@@ -1,7 +1,4 @@
 using System;
-using AlteDex.Models;
-using System.Data.SQLite;
-using Newtonsoft.Json;
 
 namespace AlteDex.Services
 {
