@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using AlteDex.Models;
 using AlteDex.Services;
 using Xunit;
